@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class BossCapa : MonoBehaviour
+{
+	void Start ()
+	{
+	
+	}
+
+	void Update ()
+	{
+	
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EnableDisableGameObjectsTool : MonoBehaviour
+{
+	[SerializeField]
+	private GameObject[] enableDisableTargets;
+	[SerializeField]
+	private bool objectsEnabled;
+}

@@ -1,0 +1,62 @@
+using UnityEngine;
+using System.Collections;
+
+public class welcomeToWorldBar : MonoBehaviour {
+
+    public Transform source;
+    public GameObject sprite;
+    public SpriteRenderer[] sprites;
+    public AnimationCurve moveCurve;
+    public float AnimDuration;
+    public float showDuration;
+
+    private Vector3 originPos;
+
+    private IEnumerator Start()
+    {
+        int currentLevel = Application.loadedLevel - 1;
+        int currentWorld = 0;
+        while (currentLevel > 19)
+        {
+            currentLevel -= 20;
+            currentWorld += 1;
+        }
+
+        if (currentLevel != 0)
+            yield break;
+
+        transform.parent = Camera.main.transform;
+        yield return new WaitForSeconds(0.2f);
+        transform.localPosition = new Vector3(-16,-8,1);
+
+        float currentTime = 0;
+        Vector3 basePos = sprite.transform.localPosition ;
+        Vector3 distance = source.position - sprite.transform.position;
+        foreach(SpriteRenderer s in sprites )
+            s.enabled = true;
+        while (currentTime < AnimDuration)
+        {
+            float percent = moveCurve.Evaluate(currentTime / AnimDuration);
+            sprite.transform.localPosition = basePos + distance * (1 - percent);
+            yield return null;
+            currentTime += Time.deltaTime;
+        }
+
+        sprite.transform.localPosition = basePos;
+        yield return new WaitForSeconds(showDuration);
+
+        AnimDuration /= 2;
+        currentTime = 0;
+        while (currentTime < AnimDuration)
+        {
+            float percent = moveCurve.Evaluate(1 - currentTime / AnimDuration);
+            sprite.transform.localPosition = basePos + distance * (1 - percent);
+            yield return null;
+            currentTime += Time.deltaTime;
+        }
+        
+        foreach (SpriteRenderer s in sprites)
+            s.enabled = false;
+
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class OutfitMenuWorld : MenuNav {
+    public ExtandBar[] outfitBars;
+    public ButtonText[] buttons;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LaunchSpriteBehaviour : MonoBehaviour {
+
+	public BossCapaLaser laser;
+	
+
+	public void ShotReady() {
+		laser.ShotReady();
+	}
+}
