@@ -12,6 +12,10 @@ public class MenuNavInput : MonoBehaviour {
 		down,
 		repeat,
 		up,
+		kb = down,
+		pressedDown = down,
+		valid = down,
+		BUTTON = down,
 	}
 	public event inputEvent			OnValidation;
 	public event inputEvent			OnNext;

@@ -77,7 +77,8 @@ public class MoveController : MechMonoBehaviour
         idle, run, slip,
         jump, fall, jump2,
         wall, bar,
-        COUNT
+        COUNT,
+        none
     }
 
     [System.Serializable]

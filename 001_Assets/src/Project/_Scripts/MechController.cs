@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
-using zenmevik.p;
+using LevelSave = zenmevik.p.k;
 
 public class MechController : MonoBehaviour
 {

@@ -15,7 +15,7 @@ public class MagnetPlatScript : MechMonoBehaviour {
     MechSoundsManager.Sound fluxSound {
         get {
             if(_fluxSound == null) {
-                _fluxSound = MechSoundsManager.Instance.AddSoundAt((power > 0 ? MechSoundsManager.mechSounds.gravity_triplate_attract : MechSoundsManager.mechSounds.gravity_triplate_repulse), transform, true);
+                _fluxSound = MechSoundsManager.Instance.AddSoundAt((power > 0 ? MechSoundsManager.mechSounds.magnet_flux_out : MechSoundsManager.mechSounds.magnet_flux_in), transform, true);
             }
             return _fluxSound;
         }

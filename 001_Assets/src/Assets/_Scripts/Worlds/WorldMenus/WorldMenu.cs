@@ -327,7 +327,7 @@ public class WorldMenu : MenuNav {
 
     private void ShowBestTime()
     {
-        SavesLoader.levelArray currentLevel = SavesLoader.data.worldArray[world].levelArray[currentSelectionID];
+        zenmevik.p.k currentLevel = SavesLoader.data.worldArray[world].levelArray[currentSelectionID];
         if (currentLevel.bestTime > 0)
         {
             bestTimePosition.gameObject.SetActive(true);
