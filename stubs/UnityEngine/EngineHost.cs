@@ -31,6 +31,9 @@ namespace UnityEngine
 			foreach (GameObject go in objects.ToList()) go.destroyed = true;
 			objects.Clear();
 			destroyQueue.Clear();
+			Physics.triggerPairs.Clear();
+			Physics.contactPairs.Clear();
+			Physics.gravity = new Vector3(0, -9.81f, 0);
 			buildList.Clear();
 			pendingLoad = null;
 			building = false;
@@ -201,7 +204,13 @@ namespace UnityEngine
 			}
 		}
 
-		public static void Step(int frames) { for (int i = 0; i < frames && !quitRequested; i++) Step(); }
-		public static void Run(float seconds) { Step(Mathf.RoundToInt(seconds / Time.fixedDeltaTime)); }
+		public static void Step(int frames) { for (int i = 0; i < frames; i++) Step(); }
+		public static void Run(float seconds) { for (int i = Mathf.RoundToInt(seconds / Time.fixedDeltaTime); i > 0 && !quitRequested; i--) Step(); }
+
+		// The player closes: every script gets OnApplicationQuit.
+		public static void Shutdown()
+		{
+			foreach (MonoBehaviour mb in Behaviours().ToList()) mb.SendMessageNow("OnApplicationQuit");
+		}
 	}
 }

@@ -96,6 +96,7 @@ public class MechSoundsManager : MonoBehaviour {
 				if(m_instance == null){
 					GameObject MechMusic = new GameObject("SoundManager");
 					m_instance = MechMusic.AddComponent<MechSoundsManager>();
+					m_instance.InitAllSounds();
 					DontDestroyOnLoad(MechMusic);
 				}
 			}
