@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -37,7 +38,9 @@ namespace UnityEngine
 		{
 			MethodInfo m = FindMethod(GetType(), name);
 			if (m == null) return;
-			object result = m.Invoke(this, m.GetParameters().Length == 0 ? null : args);
+			object result;
+			try { result = m.Invoke(this, m.GetParameters().Length == 0 ? null : args); }
+			catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
 			if (result is IEnumerator) StartCoroutine((IEnumerator)result);
 		}
 

@@ -54,7 +54,7 @@ namespace UnityEngine
 		public static int targetFrameRate = -1;
 		public static int loadedLevel { get; internal set; }
 		public static string loadedLevelName { get; internal set; }
-		public static string persistentDataPath { get { return EngineHost.persistentDataPath; } }
+		public static string persistentDataPath { get { Directory.CreateDirectory(EngineHost.persistentDataPath); return EngineHost.persistentDataPath; } }
 		public static bool isEditor { get { return false; } }
 
 		public static void Quit() { EngineHost.quitRequested = true; }

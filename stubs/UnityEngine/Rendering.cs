@@ -86,7 +86,7 @@ namespace UnityEngine
 		[System.NonSerialized] internal bool enabledField = true;
 		public bool enabled { get { return enabledField; } set { enabledField = value; } }
 		public Material sharedMaterial;
-		public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
+		public Material material { get { return sharedMaterial ?? (sharedMaterial = new Material()); } set { sharedMaterial = value; } }
 		public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.FirstOrDefault(); } }
 		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
 		public string sortingLayerName = "Default";

@@ -14,6 +14,7 @@ public abstract class EngineTest : IDisposable
 	protected EngineTest()
 	{
 		EngineHost.Reset();
+		Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 		Directory.CreateDirectory(saveFolder);
 		EngineHost.persistentDataPath = saveFolder;
 		ForgetLoadedSave();
