@@ -1309,7 +1309,7 @@ public class MechController : MonoBehaviour
 	void OnTriggerExit (Collider collider)
 	{
 		if (deathCollisionList.Count > 0) {
-			deathCollisionList.ForEach ((GameObject c) => {
+			deathCollisionList.ToList ().ForEach ((GameObject c) => {
 				if (c == collider.transform.gameObject) {
 					deathCollisionList.Remove (c);
 				}
