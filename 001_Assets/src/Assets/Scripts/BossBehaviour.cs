@@ -106,6 +106,7 @@ public class BossBehaviour : MechMonoBehaviour {
     void onMechDeath() {
         StopCoroutine("depop");
         StopCoroutine("pop");
+        StopCoroutine("speedBoost");
 
         _transform.position = startPosition;
 
@@ -199,7 +200,7 @@ public class BossBehaviour : MechMonoBehaviour {
 
         isSpawn = true;
 
-        StartCoroutine(speedBoost());
+        StartCoroutine("speedBoost");
     }
 
     IEnumerator speedBoost() {
