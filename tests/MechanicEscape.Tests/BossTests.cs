@@ -57,16 +57,19 @@ public class BossTests : EngineTest
 		return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.clip.name == clip && a.isPlaying);
 	}
 
+	// The mech starts on a ledge (x -4..2, top 3) and runs off its right edge; the boss spawns high on the left.
+	void Ledge(LevelScene s)
+	{
+		Boss<BossCapa>(s, 0.75f, 4, -14, 5);
+		LevelScene.Block("Ledge", LevelScene.Terrain, -1, 1.5f, 6, 3);
+		s.mech.transform.position = new Vector3(0, 3, 0);
+	}
+
 	[Fact]
 	public void B1_BossWarnsPopsChasesAlongThePathAndResetsOnRespawn()
 	{
 		int pops = 0;
-		Start(s =>
-		{
-			Boss<BossCapa>(s, 0.75f, 4, -14, 5);
-			LevelScene.Block("Ledge", LevelScene.Terrain, -1, 1.5f, 6, 3);
-			s.mech.transform.position = new Vector3(0, 3, 0);
-		});
+		Start(Ledge);
 		boss.OnPop += () => pops++;
 		EngineHost.SetAxis("Keyboard Horizontal", 1);
 		EngineHost.Step(20);
@@ -86,5 +89,105 @@ public class BossTests : EngineTest
 		Assert.Equal(new Vector3(-20, 10, 0), boss.transform.position);
 		Assert.False(boss.isSpawn || boss.sprite.enabled || boss.collider.enabled);
 		Assert.Equal(5, boss.moveSpeedBase);
+	}
+
+	[Fact]
+	public void B1_BossLeavesThroughTheDepopPortal()
+	{
+		BossDepop portal = null;
+		int depops = 0;
+		Start(s =>
+		{
+			Boss<BossCapa>(s, 1, 1, -14, 1);
+			portal = LevelScene.Block("Portal", 2, -8, 2, 1, 4, true).gameObject.AddComponent<BossDepop>();
+			portal.portalAnimator = LevelScene.Make<Animator>("PortalAnim", portal.transform);
+		});
+		boss.OnDepop += () => depops++;
+		EngineHost.SetAxis("Keyboard Horizontal", 1);
+		EngineHost.Step(10);
+		EngineHost.SetAxis("Keyboard Horizontal", 0);
+		StepUntil(() => boss.isSpawn);
+		StepUntil(() => !boss.isSpawn, 60);
+		Assert.Equal(1, depops);
+		Assert.Equal(-8, boss.transform.position.x);
+		Assert.Equal(new[] { "Disapear" }, portal.portalAnimator.triggers);
+		Assert.Equal(boss.transform.position, portal.portalAnimator.transform.position);
+		Assert.False(boss.sprite.enabled || boss.collider.enabled || boss.capa.enabled);
+		EngineHost.Step(50);
+		Assert.Equal(-8, boss.transform.position.x);
+		Assert.False(mech.dead);
+	}
+
+	[Fact]
+	public void B1_PopSecurityCancelsThePop()
+	{
+		Start(s =>
+		{
+			Boss<BossCapa>(s, 1, 1, -14, 1);
+			LevelScene.Block("Security", 2, 3, 1, 0.5f, 2, true).gameObject.AddComponent<BossPopSecurity>().boss = boss;
+		});
+		EngineHost.SetAxis("Keyboard Horizontal", 1);
+		EngineHost.Step(8);
+		Assert.True(boss.warningSprite.enabled);
+		EngineHost.Step(200);
+		Assert.False(boss.isSpawn || boss.warningSprite.enabled || Playing("boss_warning"));
+		Assert.Equal(new Vector3(-20, 10, 0), boss.transform.position);
+	}
+
+	// findDirection's ray shortening: the mech ran to the wall and back to the ledge's foot; the line from the ledge's
+	// edge to it is clear, so the boss cuts that detour (without shortening it would go to the wall first).
+	[Fact]
+	public void B1_Rule_PathShortensWhereTheLineIsClear()
+	{
+		Start(Ledge);
+		EngineHost.SetAxis("Keyboard Horizontal", 1);
+		EngineHost.Step(40);
+		EngineHost.SetAxis("Keyboard Horizontal", -1);
+		float right = float.MinValue;
+		StepUntil(() => { right = Mathf.Max(right, boss.transform.position.x); return mech.dead; });
+		Assert.True(right < 4);
+	}
+
+	// The mech runs through the BossPop at x 1 and on to the wall (x 5.5); the boss spawns at (-14, 1).
+	T Floor<T>(LevelScene s) where T : BossCapa
+	{
+		return Boss<T>(s, 1, 1, -14, 1);
+	}
+
+	void RunToWall(Action<LevelScene> extra)
+	{
+		Start(extra);
+		EngineHost.SetAxis("Keyboard Horizontal", 1);
+		StepUntil(() => boss.isSpawn);
+	}
+
+	[Fact]
+	public void B2_ShockKillsTheMechWithinRangeAndCountsADodgeOtherwise()
+	{
+		BossCapaShock shock = null;
+		RunToWall(s =>
+		{
+			shock = Floor<BossCapaShock>(s);
+			shock.bossBehaviour = boss;
+			shock.sprite = LevelScene.Make<SpriteRenderer>("Shock", boss.transform);
+			shock.sprite.enabled = false;
+			shock.shockAnimator = shock.sprite.gameObject.AddComponent<Animator>();
+			shock.targetLayer = 1;
+			shock.shakePreshock = new ShakeEffect.shakeOptions();
+			shock.shakeShock = new ShakeEffect.shakeOptions();
+		});
+		StepUntil(() => shock.sprite.enabled);
+		shock.StartBlinking();
+		EngineHost.Step(3);
+		Assert.Equal(1, stats.dodged_boss_atk_count);
+		Assert.False(mech.dead);
+		Assert.Contains("Explosion", shock.shockAnimator.triggers);
+
+		shock.EndShock();
+		StepUntil(() => shock.sprite.enabled && Vector3.Distance(boss.transform.position, mech.transform.position) < 3);
+		shock.StartBlinking();
+		EngineHost.Step(3);
+		Assert.True(mech.dead);
+		Assert.Equal(1, stats.dodged_boss_atk_count);
 	}
 }
