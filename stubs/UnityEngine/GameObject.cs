@@ -132,8 +132,8 @@ namespace UnityEngine
 			if (this is Behaviour && ((Behaviour)this).enabledField && gameObjectField.activeInHierarchy)
 				EngineHost.Disable((Behaviour)this);
 			if (this is MonoBehaviour && ((MonoBehaviour)this).awoken) ((MonoBehaviour)this).SendMessageNow("OnDestroy");
+			if (!(this is Transform)) gameObjectField.components.Remove(this);
 			destroyed = true;
-			gameObjectField.components.Remove(this);
 		}
 	}
 
