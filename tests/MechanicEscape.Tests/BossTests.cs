@@ -65,6 +65,19 @@ public class BossTests : EngineTest
 		s.mech.transform.position = new Vector3(0, 3, 0);
 	}
 
+	// The mech runs through the BossPop at x 1 and on to the wall (x 5.5); the boss spawns at (-14, 1).
+	T Floor<T>(LevelScene s) where T : BossCapa
+	{
+		return Boss<T>(s, 1, 1, -14, 1);
+	}
+
+	void RunToWall(Action<LevelScene> extra)
+	{
+		Start(extra);
+		EngineHost.SetAxis("Keyboard Horizontal", 1);
+		StepUntil(() => boss.isSpawn);
+	}
+
 	[Fact]
 	public void B1_BossWarnsPopsChasesAlongThePathAndResetsOnRespawn()
 	{
@@ -96,17 +109,13 @@ public class BossTests : EngineTest
 	{
 		BossDepop portal = null;
 		int depops = 0;
-		Start(s =>
+		RunToWall(s =>
 		{
-			Boss<BossCapa>(s, 1, 1, -14, 1);
+			Floor<BossCapa>(s);
 			portal = LevelScene.Block("Portal", 2, -8, 2, 1, 4, true).gameObject.AddComponent<BossDepop>();
 			portal.portalAnimator = LevelScene.Make<Animator>("PortalAnim", portal.transform);
 		});
 		boss.OnDepop += () => depops++;
-		EngineHost.SetAxis("Keyboard Horizontal", 1);
-		EngineHost.Step(10);
-		EngineHost.SetAxis("Keyboard Horizontal", 0);
-		StepUntil(() => boss.isSpawn);
 		StepUntil(() => !boss.isSpawn, 60);
 		Assert.Equal(1, depops);
 		Assert.Equal(-8, boss.transform.position.x);
@@ -123,7 +132,7 @@ public class BossTests : EngineTest
 	{
 		Start(s =>
 		{
-			Boss<BossCapa>(s, 1, 1, -14, 1);
+			Floor<BossCapa>(s);
 			LevelScene.Block("Security", 2, 3, 1, 0.5f, 2, true).gameObject.AddComponent<BossPopSecurity>().boss = boss;
 		});
 		EngineHost.SetAxis("Keyboard Horizontal", 1);
@@ -137,7 +146,7 @@ public class BossTests : EngineTest
 	// findDirection's ray shortening: the mech ran to the wall and back to the ledge's foot; the line from the ledge's
 	// edge to it is clear, so the boss cuts that detour (without shortening it would go to the wall first).
 	[Fact]
-	public void B1_Rule_PathShortensWhereTheLineIsClear()
+	public void Rule_FindDirectionCutsTheDetourWhereTheLineIsClear()
 	{
 		Start(Ledge);
 		EngineHost.SetAxis("Keyboard Horizontal", 1);
@@ -146,19 +155,6 @@ public class BossTests : EngineTest
 		float right = float.MinValue;
 		StepUntil(() => { right = Mathf.Max(right, boss.transform.position.x); return mech.dead; });
 		Assert.True(right < 4);
-	}
-
-	// The mech runs through the BossPop at x 1 and on to the wall (x 5.5); the boss spawns at (-14, 1).
-	T Floor<T>(LevelScene s) where T : BossCapa
-	{
-		return Boss<T>(s, 1, 1, -14, 1);
-	}
-
-	void RunToWall(Action<LevelScene> extra)
-	{
-		Start(extra);
-		EngineHost.SetAxis("Keyboard Horizontal", 1);
-		StepUntil(() => boss.isSpawn);
 	}
 
 	[Fact]
@@ -189,5 +185,94 @@ public class BossTests : EngineTest
 		EngineHost.Step(3);
 		Assert.True(mech.dead);
 		Assert.Equal(1, stats.dodged_boss_atk_count);
+	}
+
+	[Fact]
+	public void B3_MissileVolleyTurnsTowardsTheMechAndExplodes()
+	{
+		BossCapaMissile capa = null;
+		RunToWall(s =>
+		{
+			capa = Floor<BossCapaMissile>(s);
+			capa.bossBehaviour = boss;
+			capa.canon = LevelScene.Make<Transform>("Canon", boss.transform).gameObject;
+			capa.nbMissiles = 3;
+			capa.launchTime = 0.2f;
+			MissileBehaviour m = LevelScene.Make<MissileBehaviour>("Missile", null, 0, -30);
+			m.gameObject.layer = LevelScene.Deathly;
+			SphereCollider c = m.gameObject.AddComponent<SphereCollider>();
+			c.isTrigger = true;
+			c.enabled = false;
+			m.explosion = LevelScene.Make<Animator>("Explosion", m.transform);
+			m.missileSprite = m.gameObject.AddComponent<SpriteRenderer>();
+			m.rotationSpeed = 180;
+			m.speed = 5;
+			m.lifeTime = 2;
+			capa.missile = m.gameObject;
+		});
+		// Where each missile explodes: at the mech, which the later ones flew past and turned back to (flying
+		// straight on or turning away they explode far off).
+		var blast = new System.Collections.Generic.Dictionary<MissileBehaviour, float>();
+		StepUntil(() =>
+		{
+			foreach (MissileBehaviour m in UnityEngine.Object.FindObjectsOfType<MissileBehaviour>())
+				if (m.target != null && !blast.ContainsKey(m) && m.explosion.triggers.Contains("Explosion"))
+					blast[m] = Vector3.Distance(m.transform.position, mech.transform.position + Vector3.up);
+			return blast.Count >= 3 && UnityEngine.Object.FindObjectsOfType<MissileBehaviour>().Length == 1;
+		});
+		Assert.Equal(3, blast.Count);
+		Assert.All(blast.Values, d => Assert.True(d < 4));
+		Assert.Equal(3, stats.dodged_boss_atk_count);
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<AudioSource>().Count(a => a.clip.name == "boss2_missile_explosion" && a.isPlaying));
+	}
+
+	// The first shot, fired from beyond laserRange, misses and counts one dodge; the next, from close by, kills.
+	[Fact]
+	public void B4_LaserAimsAtTheMechAndKillsItOnAHit()
+	{
+		BossCapaLaser laser = null;
+		LaunchSpriteBehaviour launch = null;
+		RunToWall(s =>
+		{
+			laser = Floor<BossCapaLaser>(s);
+			laser.bossBehaviour = boss;
+			laser.laser = LevelScene.Make<Transform>("Laser", boss.transform).gameObject;
+			laser.laserParent = LevelScene.Make<Transform>("Beam", laser.laser.transform);
+			laser.laserSpritePrefab = LevelScene.Make<Animator>("LaserPart", null, 0, -30).gameObject;
+			laser.laserSpritePrefab.AddComponent<SpriteRenderer>().enabled = false;
+			launch = LevelScene.Make<LaunchSpriteBehaviour>("Launch", boss.transform);
+			launch.laser = laser;
+			laser.launchSprite = launch.gameObject.AddComponent<SpriteRenderer>();
+			laser.launchSprite.enabled = false;
+			laser.launchSpriteAnimator = launch.gameObject.AddComponent<Animator>();
+			laser.laserSize = 0.5f;
+			laser.laserRange = 8;
+			laser.laserTargetLayer = 1;
+		});
+		Func<float> distance = () => Vector3.Distance(boss.transform.position, mech.transform.position);
+		StepUntil(() => laser.launchSprite.enabled);
+		Vector3 aim = (mech.transform.position - boss.transform.position).normalized;
+		Assert.True(Vector3.Dot(laser.laser.transform.right, aim) > 0.999f);
+		Assert.True(distance() > 9);
+		launch.ShotReady();
+		StepUntil(() => laser.launchSprite.enabled);
+		Assert.False(mech.dead);
+		Assert.Equal(1, stats.dodged_boss_atk_count);
+
+		StepUntil(() => distance() < 5);
+		launch.ShotReady();
+		EngineHost.Step(3);
+		Assert.True(mech.dead);
+		Assert.Contains("Laser", laser.laserParent.GetChild(0).GetComponent<Animator>().triggers);
+		EngineHost.Step(20);
+		Assert.Equal(1, stats.dodged_boss_atk_count);
+	}
+
+	// The boss takes its next ray once its position and the ray's end round to the same half units.
+	[Fact]
+	public void Rule_HalfRoundedPositionRoundsEachAxisToTheNearestHalf()
+	{
+		Assert.Equal(new Vector3(1.5f, -0.5f, 0), MathfUtilities.GetHalfRoundedPosition(new Vector3(1.3f, -0.74f, 0.2f)));
+		Assert.Equal(new Vector3(2, -1, 3), MathfUtilities.GetHalfRoundedPosition(new Vector3(1.8f, -0.76f, 2.9f)));
 	}
 }

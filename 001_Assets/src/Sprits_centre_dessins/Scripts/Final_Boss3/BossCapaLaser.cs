@@ -242,7 +242,8 @@ public class BossCapaLaser : BossCapa {
 			break;
 		
 		case laserState.finish :
-			SteamManager.Instance.StatsAndAchievements.dodged_boss_atk_count++;
+			if(lastLaser + 0.25f < Time.time && !bossBehaviour.mechController.dead)
+				SteamManager.Instance.StatsAndAchievements.dodged_boss_atk_count++;
 			SteamManager.Instance.StatsAndAchievements.m_bStoreStats = true;
 			if(lastLaser + 0.25f < Time.time)
 			{
