@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 
 // A small level joined as a scene joins it: the mech with its body, death collider, four sensors, controllers,
@@ -146,6 +147,9 @@ public class LevelScene
 		follow.target = m.transform;
 		follow.mechController = s.mech;
 		follow.mainCam = s.camera;
+		ShakeEffect shake = s.camera.gameObject.AddComponent<ShakeEffect>();
+		foreach (string shader in new[] { "ScreenShakeShader", "CircleShakeShader" })
+			typeof(ShakeEffect).GetField(shader, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shake, Shader.Find("Hidden/" + shader));
 		s.mech.mechCamera = s.camera;
 		s.mech.mechCameraBehaviour = follow;
 
