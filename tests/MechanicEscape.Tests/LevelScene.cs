@@ -125,7 +125,8 @@ public class LevelScene
 		s.mech.moveController = m.AddComponent<MoveController>();
 		s.mech.jumpController = m.AddComponent<JumpController>();
 		s.mech.jumpController.rayCastWallLayers = 1 << Terrain;
-		s.mech.overlayFadeInSpeed = s.mech.overlayFadeOutSpeed = 10;
+		s.mech.overlayFadeInSpeed = 10;
+		s.mech.overlayFadeOutSpeed = 5;
 		s.mech.shakeDeathCurve = AnimationCurve.Linear(0, 1, 1, 0);
 
 		s.sprite = Make<Animator>("Sprite", m.transform, 0, 1);

@@ -1,18 +1,39 @@
 using UnityEngine;
 using Xunit;
+using LevelSave = zenmevik.p.k;
 
 // P1..P13: the mech in a level (LevelScene), and the rules they rest on.
 public class LevelTests : EngineTest
 {
-	readonly LevelScene level;
+	LevelScene level;
 	MechController mech { get { return level.mech; } }
 	Vector3 velocity { get { return level.body.velocity; } }
+	LevelSave save { get { return SavesLoader.data.worldArray[0].levelArray[0]; } }
 
-	public LevelTests()
+	// Loads the level, steps past Steam's refusal and shows the mech as the start effect's clip does.
+	void Begin(System.Action<LevelScene> extra = null)
 	{
-		level = LevelScene.Load();
+		level = LevelScene.Load(extra);
 		EngineHost.Step(5);
 		mech.startEffect.ShowMech();
+	}
+
+	static miniTVBehaviour Tv(float x, int points, bool follow)
+	{
+		miniTVBehaviour tv = LevelScene.Make<miniTVBehaviour>("TV", null, x, 1);
+		tv.points = points;
+		tv.follow = follow;
+		tv.sprite = tv.gameObject.AddComponent<SpriteRenderer>();
+		tv.tvAnimator = tv.gameObject.AddComponent<Animator>();
+		tv.tvCollider = tv.gameObject.AddComponent<SphereCollider>();
+		tv.tvCollider.isTrigger = true;
+		tv.particle = tv.gameObject.AddComponent<ParticleEmitter>();
+		tv.collectScript = LevelScene.Make<MiniTVCollect>("Collect", tv.transform);
+		tv.collectScript.enabled = false;
+		tv.collectScript.spriteR = tv.collectScript.gameObject.AddComponent<SpriteRenderer>();
+		tv.collectScript.collectAnimator = tv.collectScript.gameObject.AddComponent<Animator>();
+		tv.collectScript.miniTV = tv.transform;
+		return tv;
 	}
 
 	static void Hold(string axis, float value, int frames)
@@ -24,6 +45,7 @@ public class LevelTests : EngineTest
 	[Fact]
 	public void P1_AxesRunFlipJumpDoubleJumpAndWallJump()
 	{
+		Begin();
 		Hold("Keyboard Horizontal", -1, 10);
 		Assert.True(mech.transform.position.x < -1);
 		Assert.True(level.sprite.transform.localScale.x < 0);
@@ -52,6 +74,7 @@ public class LevelTests : EngineTest
 	[Fact]
 	public void P2_EscapePausesResumeRetryAndLevelSelect()
 	{
+		Begin();
 		Hold("Keyboard Horizontal", 1, 10);
 		Tap(KeyCode.Escape);
 		Assert.True(mech.pause && level.pauseMenu.enabled);
@@ -86,5 +109,54 @@ public class LevelTests : EngineTest
 		}
 		Tap(KeyCode.Return);
 		Assert.Equal("MenuLevels", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void P3_DeathlyLayerKillsRespawnResetsAndSavesTheDeathCount()
+	{
+		miniTVBehaviour tv = null;
+		Begin(l => { tv = Tv(2, 5, true); LevelScene.Block("Spikes", LevelScene.Deathly, 4, 0.5f, 1, 1, true); });
+		Hold("Keyboard Horizontal", 1, 40);
+		Assert.True(mech.dead);
+		Assert.Equal(1, mech.bigTVCount);
+		Assert.Contains("Death", level.sprite.triggers);
+
+		mech.GetComponentInChildren<RespawnMech>().Respawn();
+		EngineHost.Step(15);
+		Assert.False(mech.dead);
+		Assert.Equal(Vector3.zero, mech.transform.position);
+		Assert.Equal(new Vector3(2, 1, 0), tv.transform.position);
+		Assert.True(tv.tvCollider.enabled);
+		Assert.Equal(0, mech.bigTVCount);
+		Assert.Equal("1", mech.deathTextCounter.text);
+		ForgetLoadedSave();
+		Assert.Equal(1, save.deathCount);
+
+		// The black screen then fades out at overlayFadeOutSpeed (5: in 20 frames, not in 10).
+		EngineHost.Step(12);
+		Assert.True(mech.blackScreen.enabled);
+		EngineHost.Step(10);
+		Assert.False(mech.blackScreen.enabled);
+	}
+
+	[Fact]
+	public void P4_MiniAndBigTVsAreCountedOnTheHUD()
+	{
+		HUDPlacement place = null;
+		Begin(l =>
+		{
+			Tv(2, 1, false);
+			Tv(3, 5, true);
+			place = LevelScene.Make<HUDPlacement>("HUDPlacement", l.camera.transform);
+			place.levelCurrent = LevelScene.Make<TextMesh>("Level", place.transform);
+		});
+		Assert.Equal("1-1", place.levelCurrent.text);
+		Assert.Equal("00/50", mech.miniTVScoreCount.textSprite.text);
+		Hold("Keyboard Horizontal", 1, 30);
+		Hold("Keyboard Horizontal", 0, 60);
+		Assert.Equal(1, mech.miniTVCount);
+		Assert.Equal(1, mech.bigTVCount);
+		Assert.Equal("01/50", mech.miniTVScoreCount.textSprite.text);
+		Assert.Equal("1/5", mech.bigTVScoreCount.textSprite.text);
 	}
 }

@@ -1192,7 +1192,7 @@ public class MechController : MonoBehaviour
 
 		while (opacity > 0f)
 		{
-			opacity -= 0.01f * overlayFadeInSpeed;
+			opacity -= 0.01f * overlayFadeOutSpeed;
 			blackScreen.material.SetFloat("_Opacity", opacity);
 			yield return null;
 		}
