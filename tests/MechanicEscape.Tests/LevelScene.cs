@@ -209,9 +209,38 @@ public class LevelScene
 		s.endMenu.bigTVHUDCount = s.mech.bigTVScoreCount;
 		s.endMenu.miniTVHUDCount = s.mech.miniTVScoreCount;
 		s.endMenu.starSprite = Choices(1, hud)[0];
+		s.endMenu.starSprite.spriteTab = new Sprite[8];
+		s.endMenu.star = Pop("Star", hud);
+		s.endMenu.endLevelTextPop = Pop("EndText", hud);
+		s.endMenu.scoreTextRankSprite = Choices(1, hud)[0];
+		s.endMenu.scoreTextRankSprite.spriteTab = new Sprite[16];
+		s.endMenu.shakeStarOptions = new ShakeEffect.shakeOptions(0.3f);
 		s.endMenu.particlesHappyEnd = new ParticleEmitter[0];
+		s.endMenu.bigTVBar = Score("BigBar", hud);
+		s.endMenu.miniTVBar = Score("MiniBar", hud);
+		s.endMenu.miniTVGenerator = Make<MiniTVGenerator>("TVGenerator", hud);
+		s.endMenu.miniTVGenerator.source = s.endMenu.miniTVGenerator.transform;
+		s.endMenu.miniTVGenerator.tvSprite = Make<SpriteRenderer>("FlyingTV", hud).gameObject;
+		s.endMenu.miniTVGenerator.tvSprite.SetActive(false);
+		s.endMenu.miniTVGenerator.moveSpeed = 50;
+		s.endMenu.miniTVGenerator.spread = 0;
+		s.endMenu.miniTVTarget = Make<Transform>("TVTarget", hud, 5, 0);
+		s.endMenu.newOutfitExtand = Bar("NewOutfit", hud);
+		s.endMenu.newOutfitSprite = Choices(1, hud)[0];
+		s.endMenu.newOutfitSprite.spriteTab = new Sprite[3];
 		s.mech.endlevelmenu = s.endMenu;
 		return s;
+	}
+
+	static ScoreBar Score(string name, Transform parent)
+	{
+		ScoreBar bar = Make<ScoreBar>(name, parent);
+		bar.bg = bar.gameObject.AddComponent<SpriteRenderer>();
+		bar.cursor = Make<SpriteRenderer>("cursor", bar.transform);
+		bar.fullBar = Make<SpriteRenderer>("full", bar.transform);
+		bar.particleCursor = new ParticleEmitter[0];
+		bar.selectionScaleCurve = AnimationCurve.Linear(0, 1, 1, 1);
+		return bar;
 	}
 
 	static BodyColliderScript Sensor(string name, Transform mech, float x, float y, float w, float h)

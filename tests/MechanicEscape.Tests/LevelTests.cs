@@ -5,7 +5,7 @@ using LevelSave = zenmevik.p.k;
 // P1..P13: the mech in a level (LevelScene), and the rules they rest on.
 public class LevelTests : EngineTest
 {
-	LevelScene level;
+	LevelScene level { get { return LevelScene.current; } }
 	MechController mech { get { return level.mech; } }
 	Vector3 velocity { get { return level.body.velocity; } }
 	LevelSave save { get { return SavesLoader.data.worldArray[0].levelArray[0]; } }
@@ -13,7 +13,7 @@ public class LevelTests : EngineTest
 	// Loads the level, steps past Steam's refusal and shows the mech as the start effect's clip does.
 	void Begin(System.Action<LevelScene> extra = null)
 	{
-		level = LevelScene.Load(extra);
+		LevelScene.Load(extra);
 		EngineHost.Step(5);
 		mech.startEffect.ShowMech();
 	}
@@ -158,5 +158,87 @@ public class LevelTests : EngineTest
 		Assert.Equal(1, mech.bigTVCount);
 		Assert.Equal("01/50", mech.miniTVScoreCount.textSprite.text);
 		Assert.Equal("1/5", mech.bigTVScoreCount.textSprite.text);
+	}
+
+	[Fact]
+	public void P5_CircuitCarriesTheMechThroughItsWayPointsToTheExit()
+	{
+		Begin(l =>
+		{
+			CircuitElectrick circuit = LevelScene.Make<CircuitElectrick>("Circuit");
+			circuit.enter = LevelScene.Make<CircuitEnter>("Enter", circuit.transform, 2, 1).gameObject;
+			circuit.enter.AddComponent<BoxCollider>().isTrigger = true;
+			circuit.wayPointTab = new[] { LevelScene.Make<CircuitElectrickWayPoint>("WayPoint", circuit.transform, 2, 12).gameObject,
+				LevelScene.Make<CircuitElectrickWayPoint>("WayPoint", circuit.transform, 10, 12).gameObject };
+			circuit.exit = LevelScene.Make<Transform>("Exit", circuit.transform, 10, 1).gameObject;
+		});
+		Hold("Keyboard Horizontal", 1, 15);
+		Assert.True(mech.inCircuit);
+		Assert.False(mech.bodyCollider.enabled);
+		Hold("Keyboard Horizontal", 0, 0);
+		int passed = 0;
+		for (int i = 0; i < 200 && mech.inCircuit; i++)
+		{
+			EngineHost.Step();
+			if (Vector3.Distance(mech.transform.position, new Vector3(2 + 8 * passed, 12, 0)) < 0.1f) passed++;
+		}
+		Assert.Equal(2, passed);
+		Assert.False(mech.inCircuit);
+		Assert.True(mech.bodyCollider.enabled);
+		Assert.Equal(new Vector3(10, 0, 0), mech.transform.position);
+	}
+
+	// Runs into the exit, plays the win clip's events and waits for the end-level menu's choices.
+	void Finish()
+	{
+		Hold("Keyboard Horizontal", 1, 30);
+		Hold("Keyboard Horizontal", 0, 1);
+		mech.GetComponentInChildren<WinMech>().WinBeginAnim();
+		EngineHost.Step(20);
+		mech.GetComponentInChildren<WinMech>().WinEndAnim();
+		EngineHost.Step(100);
+	}
+
+	[Fact]
+	public void P6_ExitWinsSavesBestTimeUnlocksNextAndTheMenuLoadsScenes()
+	{
+		save.bestTime = 100;
+		save.bigTVSaved = 3;
+		Transform exit = null;
+		Begin(l =>
+		{
+			Tv(2, 1, false);
+			Tv(3, 5, true);
+			EndLevel end = LevelScene.Make<EndLevel>("End", null, 5, 1);
+			end.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			exit = end.outExit = LevelScene.Make<Transform>("Exit", null, 5.5f, 0);
+		});
+		Finish();
+		Assert.Equal(exit, mech.transform.parent);
+		Assert.Equal(exit.position, mech.transform.position);
+		Assert.True(level.endMenu.gameObject.activeSelf);
+		Assert.Equal("1/5", level.endMenu.bigTvTextSprite.text);
+		Assert.Equal(" 1/50", level.endMenu.miniTvTextSprite.text);
+		Assert.True(level.endMenu.selectionsTextSprites[0].spriteRenderer.enabled);
+		ForgetLoadedSave();
+		Assert.InRange(save.bestTime, 0.3f, 2);
+		Assert.Equal(3, save.bigTVSaved);
+		Assert.Equal(1, save.miniTVSaved);
+		Assert.True(SavesLoader.data.worldArray[0].levelArray[1].unlocked);
+
+		Tap(KeyCode.Return);
+		Assert.Equal("level_01_02", Application.loadedLevelName);
+		mech.startEffect.ShowMech();
+		Finish();
+		Hold("Keyboard Vertical", -1, 1);
+		Hold("Keyboard Vertical", 0, 1);
+		Tap(KeyCode.Return);
+		Assert.Equal(2, Application.loadedLevel);
+		mech.startEffect.ShowMech();
+		Finish();
+		Hold("Keyboard Vertical", 1, 1);
+		Hold("Keyboard Vertical", 0, 1);
+		Tap(KeyCode.Return);
+		Assert.Equal("MenuLevels", Application.loadedLevelName);
 	}
 }
