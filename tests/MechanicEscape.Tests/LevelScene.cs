@@ -88,7 +88,7 @@ public class LevelScene
 	static ExtandBar Bar(string name, Transform parent)
 	{
 		ExtandBar bar = Make<ExtandBar>(name, parent, 0, 5);
-		bar.moveCurve = AnimationCurve.Linear(0, 0, 1, 1);
+		bar.moveCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.8f, 1), new Keyframe(1, 1));
 		return bar;
 	}
 

@@ -241,4 +241,36 @@ public class LevelTests : EngineTest
 		Tap(KeyCode.Return);
 		Assert.Equal("MenuLevels", Application.loadedLevelName);
 	}
+
+	[Fact]
+	public void P7_TimerAndDeathCounterHUD()
+	{
+		save.deathCount = 4;
+		Begin();
+		Assert.Equal("4", mech.deathTextCounter.text);
+		EngineHost.Step(72);
+		Assert.StartsWith("00:01:5", mech.currentTimerText.text);
+		Assert.Equal(mech.currentTimerText.text, mech.bestTimerText.text);
+		Assert.True(mech.deathCounterExtand.isExtand);
+		EngineHost.Step(150);
+		Assert.True(mech.deathCounterExtand.transform.localPosition.y > 4);
+	}
+
+	[Fact]
+	public void P8_StartEffectHidesTheMechUntilShowMech()
+	{
+		LevelScene.Load();
+		Hold("Keyboard Horizontal", 1, 10);
+		mechStartEffect effect = mech.startEffect;
+		Assert.False(level.sprite.renderer.enabled);
+		Assert.Equal(0, mech.transform.position.x);
+		Assert.Null(effect.effectHolder.parent);
+		Assert.Equal(level.sprite.transform.position, effect.effectHolder.position);
+		Assert.Contains("StartEffect", effect.effectAnimator.triggers);
+
+		effect.ShowMech();
+		EngineHost.Step(10);
+		Assert.True(level.sprite.renderer.enabled);
+		Assert.True(mech.transform.position.x > 1);
+	}
 }
