@@ -273,4 +273,88 @@ public class LevelTests : EngineTest
 		Assert.True(level.sprite.renderer.enabled);
 		Assert.True(mech.transform.position.x > 1);
 	}
+
+	[Fact]
+	public void P9_CameraFollowsTheMechAndParallaxPlanesMoveWithIt()
+	{
+		Transform plane = null;
+		Parallax2 far = null;
+		Begin(l =>
+		{
+			LockAspect aspect = l.camera.gameObject.AddComponent<LockAspect>();
+			aspect.aspectMin = 1.25f;
+			aspect.aspectMax = 1.5f;
+			Parallax near = LevelScene.Make<Parallax>("Parallax");
+			plane = LevelScene.Make<Transform>("Plane", near.transform);
+			near.planTab = new[] { plane.gameObject };
+			near.planAnchorTab = new[] { LevelScene.Make<Transform>("Anchor", plane).gameObject };
+			near.speeds = new[] { 0.5f };
+			far = LevelScene.Make<Parallax2>("Parallax2");
+			far.gameObject.AddComponent<MeshFilter>();
+			far.gameObject.AddComponent<MeshRenderer>();
+			far.parallaxMat = new Material(Shader.Find("Parallax"));
+		});
+		Hold("Keyboard Horizontal", 1, 25);
+		Hold("Keyboard Horizontal", 0, 100);
+		Transform cam = level.camera.transform;
+		Assert.InRange(cam.position.x, 4, mech.transform.position.x);
+		Assert.Equal(1.5f, level.camera.aspect);
+		Assert.Equal(-cam.position.x * 0.5f, plane.localPosition.x, 1);
+		Assert.Equal(-cam.position.x, far.parallaxMat.GetVector("_offSet").x, 1);
+		Assert.Equal(cam, far.transform.parent);
+	}
+
+	static AutoController.mechanicAction Act(float h, float duration)
+	{
+		return new AutoController.mechanicAction { horizontalAxis = h, duration = duration };
+	}
+
+	[Fact]
+	public void P10_AutoControllerDrivesTheMechAndBlackScreensFadeAndLoad()
+	{
+		BlackScreenTransitionWorld world = null;
+		TVEndTransitionBehaviour tv = null;
+		Begin(l =>
+		{
+			if (Application.loadedLevel == 2)
+			{
+				BlackScreenEndTransition end = LevelScene.Block("End", 0, 2, 1, 1, 2, true).gameObject.AddComponent<BlackScreenEndTransition>();
+				end.blackScreen = LevelScene.Make<SpriteRenderer>("EndBlack");
+				end.sceneToLoad = "MenuLevels";
+				end.fadeInSpeed = 500;
+				return;
+			}
+			AutoController auto = LevelScene.Make<AutoController>("Auto");
+			auto.mech = l.mech;
+			auto.blackScreen = LevelScene.Make<SpriteRenderer>("AutoBlack");
+			auto.actionTab = new[] { Act(1, 0.5f), Act(0, 0.2f) };
+			auto.sceneToLoad = "level_01_02";
+			world = LevelScene.Block("World", 0, 3, 1, 1, 2, true).gameObject.AddComponent<BlackScreenTransitionWorld>();
+			world.blackScreen = LevelScene.Make<SpriteRenderer>("WorldBlack");
+			world.fadeInSpeed = world.fadeOutSpeed = 500;
+			world.worldMusic2 = MechMusicManager.mechMusic.music_W2;
+			world.parallax1 = new GameObject("Parallax1");
+			world.parallax2 = new GameObject("Parallax2");
+			world.parallax2.SetActive(false);
+			tv = LevelScene.Make<TVEndTransitionBehaviour>("TV", null, -2, 1);
+			tv.animator = tv.gameObject.AddComponent<Animator>();
+			tv.points = new[] { new TVEndTransitionBehaviour.pointToReach { t = LevelScene.Make<Transform>("Point", null, -1, 1), randomNess = 0 } };
+		});
+		EngineHost.Step(20);
+		Assert.True(mech.transform.position.x > 3);
+		Assert.True(world.blackScreen.enabled);
+		EngineHost.Step(80);
+		Assert.False(world.parallax1.activeSelf);
+		Assert.True(world.parallax2.activeSelf);
+		Assert.False(world.blackScreen.enabled);
+		Assert.Equal(MechMusicManager.mechMusic.music_W2, MechMusicManager.Instance.currentMusic);
+		Assert.True(tv == null);
+		Assert.Equal(1, Application.loadedLevel);
+		EngineHost.Step(40);
+		Assert.Equal("level_01_02", Application.loadedLevelName);
+
+		mech.startEffect.ShowMech();
+		Hold("Keyboard Horizontal", 1, 30);
+		Assert.Equal("MenuLevels", Application.loadedLevelName);
+	}
 }
