@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
 using LevelSave = zenmevik.p.k;
@@ -356,5 +358,46 @@ public class LevelTests : EngineTest
 		mech.startEffect.ShowMech();
 		Hold("Keyboard Horizontal", 1, 30);
 		Assert.Equal("MenuLevels", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void P11_RecordThenReplayReproducesThePositions()
+	{
+		Assert.NotNull(SavesLoader.data);
+		string folder = Directory.GetCurrentDirectory();
+		Directory.CreateDirectory(Path.Combine(saveFolder, "Assets"));
+		Directory.SetCurrentDirectory(saveFolder);
+		try
+		{
+			Begin(l =>
+			{
+				ControlRecorder recorder = LevelScene.Make<ControlRecorder>("Recorder");
+				recorder.mech = l.mech;
+				recorder.recordMode = Application.loadedLevel == 1;
+				if (!recorder.recordMode)
+					recorder.moves = new TextAsset { text = File.ReadAllText("Assets/RecordData.txt") };
+			});
+			List<Vector3> path = new List<Vector3>();
+			EngineHost.SetAxis("Keyboard Horizontal", 1);
+			for (int i = 0; i < 30; i++)
+			{
+				EngineHost.SetAxis("Keyboard Vertical", i / 10 % 2);
+				EngineHost.Step();
+				path.Add(mech.transform.position);
+			}
+			EngineHost.SetAxis("Keyboard Horizontal", 0);
+			EngineHost.SetAxis("Keyboard Vertical", 0);
+			EngineHost.LoadScene("level_01_02");
+			List<Vector3> replay = new List<Vector3>();
+			for (int i = 0; i < 80; i++)
+			{
+				EngineHost.Step();
+				replay.Add(mech.transform.position);
+			}
+			Assert.True(path[29].y > 1);
+			Assert.Contains(path[15], replay);
+			Assert.Equal(path[29], replay[79]);
+		}
+		finally { Directory.SetCurrentDirectory(folder); }
 	}
 }

@@ -11,7 +11,7 @@ public class ControlRecorder : MonoBehaviour {
 	public bool recordMode = true;
 
 	private string recordData;
-	private int currentLine = 1;
+	private int currentLine = 0;
 
 	private string[] lines;
 
@@ -22,7 +22,7 @@ public class ControlRecorder : MonoBehaviour {
 
 	void Start () {
 		if(!recordMode){
-			lines = moves.text.Split('\n');
+			lines = moves.text.TrimEnd('\n').Split('\n');
 
 			mech.enabled = false;
 			mech.jumpController.enabled = false;
@@ -50,7 +50,7 @@ public class ControlRecorder : MonoBehaviour {
 			recordData += Time.deltaTime + " " + pos.x + " " + pos.y + " " + pos.z + " " + rot.x + " " + rot.y + " " + rot.z + " " + GetAnimatorStates() + "\n";
 
 		} else {
-			if(lastTime + nextDelta< Time.time){
+			if(lastTime + nextDelta< Time.time && currentLine < lines.Length){
 				string[] thisData = nextData;
 				if(thisData == null)
 					thisData = lines[currentLine].Split(' ');
@@ -61,7 +61,7 @@ public class ControlRecorder : MonoBehaviour {
 				                  thisData[12] == "1", thisData[13] == "1", thisData[14] == "1",thisData[15] == "1", thisData[16] == "1", thisData[17] == "1", thisData[18] == "1");
 
 				++currentLine;
-				nextData = lines[currentLine].Split(' ');
+				nextData = lines[Mathf.Min(currentLine, lines.Length - 1)].Split(' ');
 				nextDelta = float.Parse(nextData[0]);
 
 				lastTime = Time.time;
