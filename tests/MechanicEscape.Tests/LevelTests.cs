@@ -400,4 +400,58 @@ public class LevelTests : EngineTest
 		}
 		finally { Directory.SetCurrentDirectory(folder); }
 	}
+
+	[Fact]
+	public void P12_PhaseShiftLastsItsDurationThenEndsThenCoolsDown()
+	{
+		PhaseShift phase = null;
+		int ends = 0;
+		Begin(l =>
+		{
+			phase = l.mech.gameObject.AddComponent<PhaseShift>();
+			phase.debugDisplay = LevelScene.Make<Transform>("PhaseFX", l.mech.transform).gameObject;
+			phase.phaseDuration = 0.5f;
+			phase.cooldownDuration = 1;
+			phase.OnPhaseEnd += () => ends++;
+		});
+		phase.ActivePhase();
+		Assert.False(phase.phaseActive);
+		EngineHost.Step(50);
+		phase.ActivePhase();
+		EngineHost.Step(20);
+		Assert.True(phase.phaseActive && phase.debugDisplay.activeSelf);
+		EngineHost.Step(10);
+		Assert.False(phase.phaseActive || phase.debugDisplay.activeSelf);
+		Assert.Equal(1, ends);
+		phase.ActivePhase();
+		Assert.False(phase.phaseActive);
+		EngineHost.Step(25);
+		phase.ActivePhase();
+		Assert.True(phase.phaseActive);
+	}
+
+	[Fact]
+	public void P13_CannonMovesOutAndBack()
+	{
+		CannonBehaviour cannon = null;
+		Begin(l =>
+		{
+			cannon = LevelScene.Make<CannonBehaviour>("Cannon", LevelScene.Make<Transform>("CannonBase", null, 3, 2));
+			cannon.outDistance = 2;
+			cannon.speed = 5;
+		});
+		cannon.ShowCanon();
+		EngineHost.Step(10);
+		float x = cannon.transform.localPosition.x;
+		Assert.InRange(x, 0.5f, 1.9f);
+		cannon.HideCanon();
+		EngineHost.Step(10);
+		Assert.Equal(x, cannon.transform.localPosition.x);
+		cannon.ShowCanon();
+		EngineHost.Step(100);
+		Assert.Equal(5, cannon.transform.position.x, 2);
+		cannon.HideCanonAnim();
+		EngineHost.Step(100);
+		Assert.Equal(3, cannon.transform.position.x, 2);
+	}
 }
