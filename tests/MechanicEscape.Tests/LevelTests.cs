@@ -454,4 +454,123 @@ public class LevelTests : EngineTest
 		EngineHost.Step(100);
 		Assert.Equal(3, cannon.transform.position.x, 2);
 	}
+
+	void Teleport(float x, float y, float vx, float vy)
+	{
+		mech.transform.position = new Vector3(x, y, 0);
+		level.body.velocity = new Vector3(vx, vy, 0);
+		EngineHost.Step(4);
+		level.body.velocity = new Vector3(vx, vy, 0);
+	}
+
+	[Fact]
+	public void UpdateStateChoosesRunSlipIdleWallFallOrJump()
+	{
+		Begin();
+		MoveController move = mech.moveController;
+		mech.UpdateState(-1, 0);
+		Assert.Equal(MoveController.State.run, move.mechState);
+		Assert.False(move.isRight);
+		level.body.velocity = new Vector3(5, 0, 0);
+		mech.UpdateState(0, 0);
+		Assert.Equal(MoveController.State.slip, move.mechState);
+		Assert.True(move.isRight);
+		mech.onTreadMill = true;
+		mech.UpdateState(0, 0);
+		Assert.Equal(MoveController.State.idle, move.mechState);
+		mech.onTreadMill = false;
+		level.body.velocity = new Vector3(0.1f, 0, 0);
+		mech.UpdateState(0, 0);
+		Assert.Equal(MoveController.State.idle, move.mechState);
+
+		Teleport(5.5f, 5, 0, -1);
+		mech.UpdateState(0, 0);
+		Assert.Equal(MoveController.State.wall, move.mechState);
+		Assert.True(move.isRight && mech.jumpController.wallIsRight);
+		Teleport(7.5f, 5, 0, -1);
+		move.mechState = MoveController.State.fall;
+		mech.UpdateState(0, 0);
+		Assert.Equal(MoveController.State.wall, move.mechState);
+		Assert.False(move.isRight || mech.jumpController.wallIsRight);
+		Teleport(-5, 5, 0, -1);
+		mech.UpdateState(0, 0);
+		Assert.Equal(MoveController.State.fall, move.mechState);
+		level.body.velocity = new Vector3(0, 1, 0);
+		mech.UpdateState(1, 0);
+		Assert.Equal(MoveController.State.jump, move.mechState);
+		Assert.True(move.isRight);
+
+		mech.Kill();
+		mech.UpdateState(-1, 0);
+		Assert.Equal(MoveController.State.idle, move.mechState);
+		Assert.True(move.isRight);
+	}
+
+	[Fact]
+	public void MoveControllerClampsRunAndFallSpeeds()
+	{
+		Begin();
+		float gravityStep = MechController.gravity.y * Time.fixedDeltaTime;
+		Hold("Keyboard Horizontal", -1, 20);
+		Assert.Equal(-10, velocity.x, 3);
+		mech.moveController.moveSpeedOffset = 3;
+		Hold("Keyboard Horizontal", -1, 5);
+		Assert.Equal(-7, velocity.x, 3);
+		Hold("Keyboard Horizontal", 1, 20);
+		Assert.Equal(13, velocity.x, 3);
+		mech.moveController.moveSpeedOffset = 0;
+		mech.moveController.moveSpeedOffsetAbs = 4;
+		Hold("Keyboard Horizontal", 1, 5);
+		Assert.Equal(6, velocity.x, 3);
+
+		Hold("Keyboard Horizontal", 0, 1);
+		Teleport(-10, 40, 0, 0);
+		EngineHost.Step(100);
+		Assert.Equal(-10 + gravityStep, velocity.y, 3);
+		Hold("Keyboard Vertical", -1, 30);
+		Assert.Equal(-15 + gravityStep, velocity.y, 3);
+	}
+
+	[Fact]
+	public void FootSensorKeepsGroundForItsGraceFramesAndCountsEachContact()
+	{
+		Begin(l => LevelScene.Block("Plate", LevelScene.Terrain, -4, -0.25f, 2, 0.5f));
+		int most = 0;
+		EngineHost.SetAxis("Keyboard Horizontal", -1);
+		for (int i = 0; i < 40; i++)
+		{
+			EngineHost.Step();
+			Assert.True(mech.isGrounded());
+			most = Mathf.Max(most, mech.footCollider.collisions);
+		}
+		Assert.Equal(2, most);
+		Assert.Equal(1, mech.footCollider.collisions);
+
+		EngineHost.SetAxis("Keyboard Horizontal", 0);
+		mech.transform.position = new Vector3(-10, 5, 0);
+		EngineHost.Step();
+		Assert.Equal(0, mech.footCollider.collisions);
+		EngineHost.Step(2);
+		Assert.True(mech.isGrounded());
+		Assert.False(mech.leftCollider.isCollision());
+		EngineHost.Step();
+		Assert.False(mech.isGrounded());
+	}
+
+	[Fact]
+	public void DoubleJumpIsRefusedRightBeforeAWallOnTheRaycastLayers()
+	{
+		Begin();
+		JumpController jump = mech.jumpController;
+		foreach (int layers in new[] { 1 << LevelScene.Terrain, 1 << LevelScene.Deathly })
+		{
+			jump.rayCastWallLayers = layers;
+			Teleport(4, 4, 10, 2);
+			jump.jumpPhase = JumpController.JumpPhase.ReadyDouble;
+			Hold("Keyboard Vertical", 1, 2);
+			Hold("Keyboard Vertical", 0, 1);
+			Assert.Equal(JumpController.JumpPhase.DoubleJumped, jump.jumpPhase);
+			Assert.Equal(layers != 1 << LevelScene.Terrain, velocity.y > 30);
+		}
+	}
 }
