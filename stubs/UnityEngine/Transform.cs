@@ -100,7 +100,7 @@ namespace UnityEngine
 			position = point + q * (position - point);
 			rotation = q * rotation;
 		}
-		public void RotateAround(Vector3 axis, float angle) { rotation = Quaternion.AngleAxis(angle, axis) * rotation; }
+		public void RotateAround(Vector3 axis, float angle) { rotation = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis) * rotation; } // radians
 		public void LookAt(Vector3 target) { rotation = Quaternion.LookRotation(target - position); }
 		public void LookAt(Transform target) { LookAt(target.position); }
 	}

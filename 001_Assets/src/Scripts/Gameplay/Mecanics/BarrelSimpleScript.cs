@@ -70,7 +70,7 @@ public class BarrelSimpleScript : MonoBehaviour {
                 shotMech = null;
                 state = shotState.Idle;
             } else {
-                shotMech.moveController.currentMoveSpeed = Mathf.Lerp(shotForce, shotMech.moveController.moveSpeed, recoveryTime);
+                shotMech.moveController.currentMoveSpeed = Mathf.Lerp(shotForce, shotMech.moveController.moveSpeed, recoveryTime / speedRecoveryTime);
                 recoveryTime += Time.deltaTime;
             }
         }
@@ -100,7 +100,7 @@ public class BarrelSimpleScript : MonoBehaviour {
         shotMech.specialInputControls = new MechController.InputControlsDelegate(mechController.UpdateControlsNoInput);
         shotMech.OnMechCollision += RecoverControlsEvent;
         state = shotState.Recovery;
-        StartCoroutine(controlRecovery());
+        StartCoroutine("controlRecovery");
     }
 
     private void OnMechDeath () {
@@ -112,6 +112,7 @@ public class BarrelSimpleScript : MonoBehaviour {
             mechController.mechAnimator.renderer.enabled = true;
             mechController.specialInputControls = null;
             state = shotState.Idle;
+            canonIdleSound.pause = false;
             canonIdleSound.Play(false);
             canonActiveSound.Stop();
             canonShotSound.Stop();
