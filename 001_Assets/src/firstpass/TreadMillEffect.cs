@@ -59,7 +59,7 @@ public class TreadMillEffect : MechMonoBehaviour {
 	void OnTriggerExit(Collider collider){
 		MechController mechController = collider.GetComponent<MechController>();
 		
-		if(mechController != null){
+		if(mechController != null && mechController == currentMechController){
 			currentMechController.moveController.treadMillForce = 0;
 			currentMechController.onTreadMill = false;
 			currentMechController = null;

@@ -92,6 +92,7 @@ public class MagnetPlatScript : MechMonoBehaviour {
     }
 
     void OnMechDeath() {
+        fluxSound.audioSource.transform.parent = transform;
         mechController.magnetEvent -= MagnetUpdate;
         mechController.moveController.moveSpeedOffset -= (transform.up * power).x / 15;
         mechController.OnDeathEvent -= OnMechDeath;
@@ -117,7 +118,6 @@ public class MagnetPlatScript : MechMonoBehaviour {
         if (collider.transform.tag == "Hero") {
             MechController mech = collider.GetComponent<MechController>();
             if (mech != null && mechController == mech && mechInFlux) {
-                fluxSound.audioSource.transform.parent = transform;
                 OnMechDeath();
             }
         }
