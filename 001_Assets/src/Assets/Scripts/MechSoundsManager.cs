@@ -21,7 +21,7 @@ public class MechSoundsManager : MonoBehaviour {
 
 		public Sound(AudioSource _audioSource, SoundConfig config, MechSoundsManager _manager){
 			audioSource = _audioSource;
-			volumeBase = _audioSource.volume;
+			volumeBase = config.volume;
 			soundConfig = config;
 			manager = _manager;
 		}

@@ -151,6 +151,7 @@ public class MechMusicManager : MonoBehaviour
             currentAudioSource.source.loop = true;
             currentAudioSource.source.Play();
             currentMusic = nextMusic;
+            sources.Add(currentAudioSource);
             StartCoroutine(fadeInMusic(currentAudioSource.source, SavesLoader.data.musicVolume / musicConfig.musicVolumeFactor * musicConfig.Items[(int)nextMusic].volume, duration));
             return;
         }
@@ -215,6 +216,7 @@ public class MechMusicManager : MonoBehaviour
             yield return null;
             currentTime += Time.deltaTime;
         }
+        currentAudioSource.lowPassFilter.cutoffFrequency = targetFreq;
     }
 
     private IEnumerator LowPassOff()
@@ -355,6 +357,8 @@ public class MechMusicManager : MonoBehaviour
             yield return null;
             currentTime += Time.deltaTime;
         }
+        if (source != null)
+            source.volume = targetVolume;
     }
 
     #endregion
