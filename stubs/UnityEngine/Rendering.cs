@@ -209,9 +209,10 @@ namespace UnityEngine
 		// What the last Blit drew, with which material: nothing is drawn, tests read this.
 		public static Material lastBlitMaterial { get; private set; }
 		public static int blitCount { get; private set; }
+		public static int lastBlitPass { get; private set; }
 		public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null, -1); }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest, mat, -1); }
-		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { lastBlitMaterial = mat; blitCount++; }
+		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { lastBlitMaterial = mat; lastBlitPass = pass; blitCount++; }
 	}
 
 	public sealed class TextMesh : Component

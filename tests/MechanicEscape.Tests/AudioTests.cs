@@ -55,7 +55,8 @@ public class AudioTests : EngineTest
 		Assert.False(canon.audioSource.isPlaying);
 	}
 
-	// A2: the first track fades in to musicVolume / 8 * its volume, the next cross-fades; low pass; world music; volume.
+	// A2: the first track fades in to musicVolume / 8 * its volume, the next cross-fades; low pass; world music; going
+	// back to the first track takes up its source again; the volume setting reaches the track and is saved.
 	[Fact]
 	public void MusicFadesCrossFadesFiltersAndSavesItsVolume()
 	{
@@ -87,6 +88,8 @@ public class AudioTests : EngineTest
 		Assert.Equal(Music.music_W2, music.currentMusic);
 		Assert.Equal("music_W2", music.currentAudioSource.source.clip.name);
 		Assert.Equal(0, selection.volume);
+		music.Transition(Music.main_menu, 0.5f);
+		Assert.Same(menu, music.currentAudioSource.source);
 
 		music.SetMusicVolume(8);
 		Assert.Equal(1, music.currentAudioSource.source.volume);
@@ -95,7 +98,7 @@ public class AudioTests : EngineTest
 	}
 
 	// A2 as scenes join it: StartMusic plays its track and its silent ones, AmbiantSound its sound; the next scene's
-	// StartMusic stops the first track (which Transition must have listed) and goes back to it on a single source.
+	// StartMusic stops the first track (which Transition must have listed).
 	[Fact]
 	public void StartMusicAndAmbiantSoundStartTheirsAndNextSceneStopsTheOldTrack()
 	{
@@ -130,9 +133,6 @@ public class AudioTests : EngineTest
 		Assert.True(menu == null);
 		Assert.DoesNotContain(music.sources, s => s.music == Music.main_menu);
 		Assert.Equal(Music.music_W1, music.currentMusic);
-		music.Transition(Music.selection_menu, 0.5f);
-		music.Transition(Music.music_W1, 0.5f);
-		Assert.Single(music.sources, s => s.music == Music.music_W1);
 	}
 
 	// A3: without Steam, SteamManager logs the failure and asks to quit; the stats are still counted locally.

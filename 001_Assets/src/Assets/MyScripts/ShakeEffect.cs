@@ -27,7 +27,7 @@ public class ShakeEffect : MonoBehaviour {
 		}
 
 		public shakeOptions(shakeOptions other)
-			: this(other.shakeTime, other.shakeOffSet.x, other.shakeOffSet.y, other.speed.x, other.speed.y, other.intensity, other.isCircle, other.center.x, other.center.y, other.radius, other.circleTarget, other.blurEffect, other.blurAmount, other.useCurve, other.intensityCurve, other.curveFrequency)
+			: this(other.shakeTime, other.shakeOffSet.x, other.shakeOffSet.y, 1f / other.speed.x, 1f / other.speed.y, other.intensity, other.isCircle, other.center.x, other.center.y, other.radius, other.circleTarget, other.blurEffect, other.blurAmount, other.useCurve, other.intensityCurve, other.curveFrequency)
 		{
 		}
 

@@ -55,7 +55,7 @@ namespace Melretra.ImageEffect
 				enabled = false;
 				return;
 			}
-			if (!Shader.Find("Hidden/ShakeBlurStencilEffect").isSupported){
+			if (!Shader.Find("Hidden/WaveStencilEffect").isSupported){
 				Debug.LogWarning("WaveEffect : ShakeEffectShader is not supported on this platform! Disabling.");
 				enabled = false;
 				return;
