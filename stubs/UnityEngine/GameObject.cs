@@ -94,9 +94,9 @@ namespace UnityEngine
 			if (destroyed) return;
 			foreach (Transform child in transform.children.ToList()) child.gameObject.DestroyNow();
 			if (activeInHierarchy) EngineHost.Disable(this);
-			foreach (Component c in components.ToList()) c.DestroyNow();
+			foreach (Component c in components.Skip(1).ToList()) c.DestroyNow();	// the Transform (components[0]) goes last: they still reach it
 			if (transform.parentField != null) transform.parentField.children.Remove(transform);
-			destroyed = true;
+			destroyed = transform.destroyed = true;
 			EngineHost.objects.Remove(this);
 		}
 	}
