@@ -44,6 +44,7 @@ namespace UnityEngine
 			Input.joysticks = new string[0];
 			Array.Clear(layerNames, 0, 32);
 			layerNames[0] = "Default"; layerNames[1] = "TransparentFX"; layerNames[2] = "Ignore Raycast"; layerNames[4] = "Water"; layerNames[5] = "UI";
+			layerNames[8] = "Terrain";	// a user layer, as the project's settings name it
 			log.Clear();
 			onLog = null;
 			onSceneLoaded = null;
@@ -95,6 +96,21 @@ namespace UnityEngine
 		public static void SetAxis(string name, float value) { Input.axes[name] = value; }
 		public static void SetJoystickNames(params string[] names) { Input.joysticks = names; }
 		public static void SetLayerName(int layer, string name) { layerNames[layer] = name; }
+
+		// The Unity editor's part: the target's custom Editor draws its inspector with the named button pressed, or
+		// gets a mouse event in the scene view that sceneCamera shows.
+		public static void InspectorGUI(Object target, string button)
+		{
+			GUILayout.pressed = button;
+			try { UnityEditor.Editor.For(target).OnInspectorGUI(); }
+			finally { GUILayout.pressed = null; }
+		}
+		public static void SceneGUI(Object target, Camera sceneCamera, Event e)
+		{
+			Event.current = e;
+			UnityEditor.HandleUtility.sceneCamera = sceneCamera;
+			UnityEditor.Editor.For(target).SceneGUI();
+		}
 
 		internal static void Write(object message)
 		{

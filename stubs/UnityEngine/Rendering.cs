@@ -239,6 +239,7 @@ namespace UnityEngine
 	{
 		public static void BeginArea(Rect area) { }
 		public static void EndArea() { }
-		public static bool Button(string text) { return false; }
+		internal static string pressed;	// the button the host presses while an inspector is drawn
+		public static bool Button(string text) { return text == pressed; }
 	}
 }
