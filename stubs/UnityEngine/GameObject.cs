@@ -93,7 +93,6 @@ namespace UnityEngine
 		{
 			if (destroyed) return;
 			foreach (Transform child in transform.children.ToList()) child.gameObject.DestroyNow();
-			if (activeInHierarchy) EngineHost.Disable(this);
 			foreach (Component c in components.Skip(1).ToList()) c.DestroyNow();	// the Transform (components[0]) goes last: they still reach it
 			if (transform.parentField != null) transform.parentField.children.Remove(transform);
 			destroyed = transform.destroyed = true;
@@ -131,6 +130,7 @@ namespace UnityEngine
 			if (destroyed) return;
 			if (this is Behaviour && ((Behaviour)this).enabledField && gameObjectField.activeInHierarchy)
 				EngineHost.Disable((Behaviour)this);
+			if (this is MonoBehaviour) ((MonoBehaviour)this).StopAllCoroutines();
 			if (this is MonoBehaviour && ((MonoBehaviour)this).awoken) ((MonoBehaviour)this).SendMessageNow("OnDestroy");
 			destroyed = true;
 			gameObjectField.components.Remove(this);
