@@ -104,11 +104,12 @@ public class MechanicsTests : EngineTest
 		Assert.NotNull(mech.specialInputControls);
 	}
 
-	// A mech that dies loaded is let go at its respawn; the idle hum, paused while loaded, plays again.
+	// The idle hum plays, is paused while the mech is loaded, and plays again when a loaded mech dies.
 	[Fact]
-	public void BarrelLetsGoOfAMechThatDiesLoadedAndHumsAgain()
+	public void BarrelHumsWhenIdleAndAgainWhenALoadedMechDies()
 	{
 		Play(s => Barrel(false));
+		Assert.True(Sound("canon_idle").isPlaying);
 		Put(0, 19.5f);
 		Assert.False(Sound("canon_idle").isPlaying);
 		DieAndRespawn();

@@ -60,7 +60,7 @@ public class BarrelSimpleScript : MonoBehaviour {
 
 
     void Start() {
-        canonIdleSound.pause = false;
+        canonIdleSound.Play();
     }
 
     void Update() {
