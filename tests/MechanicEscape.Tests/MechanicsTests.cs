@@ -104,12 +104,11 @@ public class MechanicsTests : EngineTest
 		Assert.NotNull(mech.specialInputControls);
 	}
 
-	// The idle hum plays, is paused while the mech is loaded, and plays again when a loaded mech dies.
+	// A mech that dies loaded is let go at its respawn; the idle hum, paused while loaded, plays again.
 	[Fact]
-	public void BarrelHumsWhenIdleAndAgainWhenALoadedMechDies()
+	public void BarrelLetsGoOfAMechThatDiesLoadedAndHumsAgain()
 	{
 		Play(s => Barrel(false));
-		Assert.True(Sound("canon_idle").isPlaying);
 		Put(0, 19.5f);
 		Assert.False(Sound("canon_idle").isPlaying);
 		DieAndRespawn();

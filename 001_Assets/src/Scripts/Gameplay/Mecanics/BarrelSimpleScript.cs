@@ -60,7 +60,7 @@ public class BarrelSimpleScript : MonoBehaviour {
 
 
     void Start() {
-        canonIdleSound.Play();
+        canonIdleSound.pause = false;
     }
 
     void Update() {
