@@ -14,17 +14,7 @@ public class MechanicsTests : EngineTest
 
 	void Play(Action<LevelScene> extra)
 	{
-		level = LevelScene.Load(s =>
-		{
-			// A death shakes the camera: give it its ShakeEffect while the fixture has none.
-			if (UnityEngine.Object.FindObjectOfType(typeof(ShakeEffect)) == null)
-			{
-				ShakeEffect shake = s.camera.gameObject.AddComponent<ShakeEffect>();
-				foreach (string shader in new[] { "ScreenShakeShader", "CircleShakeShader" })
-					Set(shake, shader, Shader.Find("Hidden/" + shader));
-			}
-			extra(s);
-		});
+		level = LevelScene.Load(extra);
 		EngineHost.Step(10);
 		mech.startEffect.ShowMech();
 	}
