@@ -94,8 +94,10 @@ namespace UnityEngine
 			if (destroyed) return;
 			foreach (Transform child in transform.children.ToList()) child.gameObject.DestroyNow();
 			if (activeInHierarchy) EngineHost.Disable(this);
-			foreach (Component c in components.ToList()) c.DestroyNow();
+			activeField = false;
+			foreach (Component c in components.Skip(1).ToList()) c.DestroyNow();
 			if (transform.parentField != null) transform.parentField.children.Remove(transform);
+			transform.DestroyNow();
 			destroyed = true;
 			EngineHost.objects.Remove(this);
 		}
