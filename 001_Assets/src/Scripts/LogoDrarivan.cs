@@ -15,7 +15,7 @@ public class LogoDrarivan : MonoBehaviour {
 		Screen.lockCursor = true;
 		Screen.showCursor = false;
 
-		fadeEffect.FadeOut ( () => {StartCoroutine(ShowAndHideLogo ());});
+		fadeEffect.FadeOut ( () => {StartCoroutine(ShowAndHideLogo ());}, true);
 
 		asyncOp = Application.LoadLevelAsync (nextScene);
 		asyncOp.allowSceneActivation = false;
