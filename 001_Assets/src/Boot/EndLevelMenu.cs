@@ -237,7 +237,7 @@ public class EndLevelMenu : MenuNav {
 						StartHappyParticles();
 					}
 				});
-				if(currentTVCount > 9)
+				if(mechController.miniTVCount - currentTVCount > 9)
 					miniTVHUDCount.textSprite.text = ""+(mechController.miniTVCount - currentTVCount )+"/50";
 				else
 					miniTVHUDCount.textSprite.text = " "+(mechController.miniTVCount - currentTVCount )+"/50";
