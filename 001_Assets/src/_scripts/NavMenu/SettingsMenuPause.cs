@@ -292,6 +292,7 @@ public class PauseMenu : MenuNav
 
             case pauseSelections.levelSelection:
                 Physics.gravity = MechController.gravity;
+                MechMusicManager.Instance.LowPass(false);
                 Application.LoadLevel("MenuLevels");
                 break;
 
