@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 
 // A small level joined as a scene joins it: the mech with its body, death collider, four sensors, controllers,
@@ -87,7 +88,7 @@ public class LevelScene
 	static ExtandBar Bar(string name, Transform parent)
 	{
 		ExtandBar bar = Make<ExtandBar>(name, parent, 0, 5);
-		bar.moveCurve = AnimationCurve.Linear(0, 0, 1, 1);
+		bar.moveCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.8f, 1), new Keyframe(1, 1));
 		return bar;
 	}
 
@@ -124,7 +125,8 @@ public class LevelScene
 		s.mech.moveController = m.AddComponent<MoveController>();
 		s.mech.jumpController = m.AddComponent<JumpController>();
 		s.mech.jumpController.rayCastWallLayers = 1 << Terrain;
-		s.mech.overlayFadeInSpeed = s.mech.overlayFadeOutSpeed = 10;
+		s.mech.overlayFadeInSpeed = 10;
+		s.mech.overlayFadeOutSpeed = 5;
 		s.mech.shakeDeathCurve = AnimationCurve.Linear(0, 1, 1, 0);
 
 		s.sprite = Make<Animator>("Sprite", m.transform, 0, 1);
@@ -146,6 +148,9 @@ public class LevelScene
 		follow.target = m.transform;
 		follow.mechController = s.mech;
 		follow.mainCam = s.camera;
+		ShakeEffect shake = s.camera.gameObject.AddComponent<ShakeEffect>();
+		foreach (string shader in new[] { "ScreenShakeShader", "CircleShakeShader" })
+			typeof(ShakeEffect).GetField(shader, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shake, Shader.Find("Hidden/" + shader));
 		s.mech.mechCamera = s.camera;
 		s.mech.mechCameraBehaviour = follow;
 
@@ -204,9 +209,38 @@ public class LevelScene
 		s.endMenu.bigTVHUDCount = s.mech.bigTVScoreCount;
 		s.endMenu.miniTVHUDCount = s.mech.miniTVScoreCount;
 		s.endMenu.starSprite = Choices(1, hud)[0];
+		s.endMenu.starSprite.spriteTab = new Sprite[8];
+		s.endMenu.star = Pop("Star", hud);
+		s.endMenu.endLevelTextPop = Pop("EndText", hud);
+		s.endMenu.scoreTextRankSprite = Choices(1, hud)[0];
+		s.endMenu.scoreTextRankSprite.spriteTab = new Sprite[16];
+		s.endMenu.shakeStarOptions = new ShakeEffect.shakeOptions(0.3f);
 		s.endMenu.particlesHappyEnd = new ParticleEmitter[0];
+		s.endMenu.bigTVBar = Score("BigBar", hud);
+		s.endMenu.miniTVBar = Score("MiniBar", hud);
+		s.endMenu.miniTVGenerator = Make<MiniTVGenerator>("TVGenerator", hud);
+		s.endMenu.miniTVGenerator.source = s.endMenu.miniTVGenerator.transform;
+		s.endMenu.miniTVGenerator.tvSprite = Make<SpriteRenderer>("FlyingTV", hud).gameObject;
+		s.endMenu.miniTVGenerator.tvSprite.SetActive(false);
+		s.endMenu.miniTVGenerator.moveSpeed = 50;
+		s.endMenu.miniTVGenerator.spread = 0;
+		s.endMenu.miniTVTarget = Make<Transform>("TVTarget", hud, 5, 0);
+		s.endMenu.newOutfitExtand = Bar("NewOutfit", hud);
+		s.endMenu.newOutfitSprite = Choices(1, hud)[0];
+		s.endMenu.newOutfitSprite.spriteTab = new Sprite[3];
 		s.mech.endlevelmenu = s.endMenu;
 		return s;
+	}
+
+	static ScoreBar Score(string name, Transform parent)
+	{
+		ScoreBar bar = Make<ScoreBar>(name, parent);
+		bar.bg = bar.gameObject.AddComponent<SpriteRenderer>();
+		bar.cursor = Make<SpriteRenderer>("cursor", bar.transform);
+		bar.fullBar = Make<SpriteRenderer>("full", bar.transform);
+		bar.particleCursor = new ParticleEmitter[0];
+		bar.selectionScaleCurve = AnimationCurve.Linear(0, 1, 1, 1);
+		return bar;
 	}
 
 	static BodyColliderScript Sensor(string name, Transform mech, float x, float y, float w, float h)
