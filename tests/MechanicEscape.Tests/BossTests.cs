@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,12 +12,9 @@ public class BossTests : EngineTest
 	static StatsAndAchievements stats { get { return SteamManager.Instance.StatsAndAchievements; } }
 
 	// A boss (hidden, on the deathly layer, kinematic so that its trigger meets others) starting at (-20, 10), with
-	// the capa T; a BossPop at x that spawns it at (spawnX, spawnY); a shake effect on the camera, as a level has.
+	// the capa T; a BossPop at x that spawns it at (spawnX, spawnY).
 	T Boss<T>(LevelScene s, float x, float y, float spawnX, float spawnY) where T : BossCapa
 	{
-		ShakeEffect shake = s.camera.gameObject.AddComponent<ShakeEffect>();
-		foreach (string f in new[] { "ScreenShakeShader", "CircleShakeShader" })
-			typeof(ShakeEffect).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shake, Shader.Find(f));
 		boss = LevelScene.Make<BossBehaviour>("Boss", null, -20, 10);
 		boss.gameObject.layer = LevelScene.Deathly;
 		boss.gameObject.AddComponent<Rigidbody>().isKinematic = true;
