@@ -139,7 +139,7 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		[NonSerialized] internal bool enabledField = true;
+		internal bool enabledField = true;
 
 		public bool enabled
 		{

@@ -106,9 +106,6 @@ namespace UnityEngine
 				if (!(c is Transform))
 				{
 					Component copy = go.AddComponentNoWake(c.GetType());
-					if (c is Behaviour) ((Behaviour)copy).enabledField = ((Behaviour)c).enabledField;
-					if (c is Collider) ((Collider)copy).enabledField = ((Collider)c).enabledField;
-					if (c is Renderer) ((Renderer)copy).enabledField = ((Renderer)c).enabledField;
 					map[c] = copy;
 				}
 			foreach (Transform child in st.children)

@@ -25,7 +25,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		[System.NonSerialized] internal bool enabledField = true;
+		internal bool enabledField = true;
 		public bool enabled { get { return enabledField; } set { enabledField = value; } }
 		public bool isTrigger;
 		public Rigidbody attachedRigidbody

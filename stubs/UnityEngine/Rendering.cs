@@ -83,7 +83,7 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		[System.NonSerialized] internal bool enabledField = true;
+		internal bool enabledField = true;
 		public bool enabled { get { return enabledField; } set { enabledField = value; } }
 		public Material sharedMaterial;
 		public Material material { get { return sharedMaterial ?? (sharedMaterial = new Material()); } set { sharedMaterial = value; } }
