@@ -84,7 +84,6 @@ namespace UnityEngine
 			foreach (GameObject go in objects.Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToList()) go.DestroyNow();
 			Application.loadedLevel = index;
 			Application.loadedLevelName = name;
-			int first = objects.Count;
 			BuildScene(buildList[index].Value);
 			foreach (MonoBehaviour mb in Behaviours().ToList()) mb.SendMessageNow("OnLevelWasLoaded", index);
 			if (onSceneLoaded != null) onSceneLoaded(name);
