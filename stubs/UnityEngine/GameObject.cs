@@ -132,8 +132,8 @@ namespace UnityEngine
 				EngineHost.Disable((Behaviour)this);
 			if (this is MonoBehaviour) ((MonoBehaviour)this).StopAllCoroutines();
 			if (this is MonoBehaviour && ((MonoBehaviour)this).awoken) ((MonoBehaviour)this).SendMessageNow("OnDestroy");
-			destroyed = true;
 			gameObjectField.components.Remove(this);
+			destroyed = true;
 		}
 	}
 
