@@ -41,13 +41,6 @@ public class EffectTests : EngineTest
 		return effect;
 	}
 
-	static ShakeEffect WithShaders(ShakeEffect shake)
-	{
-		typeof(ShakeEffect).GetField("ScreenShakeShader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(shake, Shader.Find("Hidden/ScreenShake"));
-		typeof(ShakeEffect).GetField("CircleShakeShader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(shake, Shader.Find("Hidden/CircleShake"));
-		return shake;
-	}
-
 	static GameObject At(string name, float x, float y)
 	{
 		GameObject go = new GameObject(name);
@@ -59,7 +52,7 @@ public class EffectTests : EngineTest
 	[Fact]
 	public void ShakeMovesItsOffsetFollowsItsCurveAndEnds()
 	{
-		ShakeEffect shake = OnCamera<ShakeEffect>(s => WithShaders(s));
+		ShakeEffect shake = OnCamera<ShakeEffect>(s => LevelScene.WithShaders(s));
 		Assert.False(shake.enabled);
 		ShakeEffect.StartShake(new ShakeEffect.shakeOptions(0.2f, blurActive: false, useCurve: true, intensityCurve: AnimationCurve.Linear(0, 0, 1, 1), curveFrequency: 0.5f));
 		EngineHost.Step();
@@ -78,7 +71,7 @@ public class EffectTests : EngineTest
 	[Fact]
 	public void CircleShakeFollowsItsTargetAndCopiedOptionsShakeAlike()
 	{
-		OnCamera<ShakeEffect>(s => WithShaders(s));
+		OnCamera<ShakeEffect>(s => LevelScene.WithShaders(s));
 		GameObject boss = At("boss", 0, 2.5f);
 		ShakeEffect.StartShake(new ShakeEffect.shakeOptions(-1, isCircle: true, circleTarget: boss, blurActive: false));
 		EngineHost.Step();
@@ -252,7 +245,7 @@ public class EffectTests : EngineTest
 		{
 			round = b.gameObject.AddComponent<ShakeRoundEffect>();
 			stencilShake = b.gameObject.AddComponent<ShakeStencilEffect>();
-			effects = new MonoBehaviour[] { b, WithShaders(b.gameObject.AddComponent<ShakeEffect>()), b.gameObject.AddComponent<WaveStencilEffect>(), round };
+			effects = new MonoBehaviour[] { b, LevelScene.WithShaders(b.gameObject.AddComponent<ShakeEffect>()), b.gameObject.AddComponent<WaveStencilEffect>(), round };
 		});
 		round.ShakeForTime(1);
 		EngineHost.Step();

@@ -148,9 +148,7 @@ public class LevelScene
 		follow.target = m.transform;
 		follow.mechController = s.mech;
 		follow.mainCam = s.camera;
-		ShakeEffect shake = s.camera.gameObject.AddComponent<ShakeEffect>();
-		foreach (string shader in new[] { "ScreenShakeShader", "CircleShakeShader" })
-			typeof(ShakeEffect).GetField(shader, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shake, Shader.Find("Hidden/" + shader));
+		WithShaders(s.camera.gameObject.AddComponent<ShakeEffect>());
 		s.mech.mechCamera = s.camera;
 		s.mech.mechCameraBehaviour = follow;
 
@@ -241,6 +239,14 @@ public class LevelScene
 		bar.particleCursor = new ParticleEmitter[0];
 		bar.selectionScaleCurve = AnimationCurve.Linear(0, 1, 1, 1);
 		return bar;
+	}
+
+	// A ShakeEffect with the two shaders that the scene gives it.
+	public static ShakeEffect WithShaders(ShakeEffect shake)
+	{
+		typeof(ShakeEffect).GetField("ScreenShakeShader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(shake, Shader.Find("Hidden/ScreenShake"));
+		typeof(ShakeEffect).GetField("CircleShakeShader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(shake, Shader.Find("Hidden/CircleShake"));
+		return shake;
 	}
 
 	static BodyColliderScript Sensor(string name, Transform mech, float x, float y, float w, float h)

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -95,9 +94,7 @@ public class WorldMapTests : MenuSceneTest
 			});
 		EngineHost.AddScene("WelcomeW1", () =>
 		{
-			ShakeEffect shake = MainCamera().gameObject.AddComponent<ShakeEffect>();
-			foreach (string shader in new[] { "ScreenShakeShader", "CircleShakeShader" })
-				typeof(ShakeEffect).GetField(shader, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(shake, Shader.Find(shader));
+			LevelScene.WithShaders(MainCamera().gameObject.AddComponent<ShakeEffect>());
 			WelcomeWorld welcome = Add<WelcomeWorld>("welcome");
 			welcome.fadeEffect = Fade();
 			welcome.boardPop = board = Add<SpritePop>("board");
