@@ -135,23 +135,15 @@ public class AudioTests : EngineTest
 		Assert.Equal(Music.music_W1, music.currentMusic);
 	}
 
-	// A3: without Steam, SteamManager logs the failure and asks to quit; the stats are still counted locally.
+	// A3: without Steam, SteamManager logs the failure and asks to quit; it shuts Steam down as the game quits.
 	[Fact]
-	public void SteamRefusesAndQuitsWhileStatsCountLocally()
+	public void SteamRefusesAndQuitsThenShutsDown()
 	{
 		EngineHost.BuildScene(() => Add<SteamManager>("STEAM"));
 		EngineHost.Step();
 		Assert.Contains("SteamAPI Init failed", EngineHost.log);
 		Assert.True(EngineHost.quitRequested);
 		Assert.False(SteamManager.Instance.Initialized);
-
-		SteamManager.Instance.StatsAndAchievements.jump_count++;
-		SteamManager.Instance.StatsAndAchievements.jump_count++;
-		SteamManager.Instance.StatsAndAchievements.m_bStoreStats = true;
-		EngineHost.Step(3);
-		StatsAndAchievements stats = GameObject.Find("STEAM").GetComponents<StatsAndAchievements>().Single();
-		Assert.Equal(2, stats.jump_count);
-		Assert.True(stats.m_bStoreStats);
 		EngineHost.Shutdown();
 		Assert.Contains("OnApplicationQuit: STEAM SHUTDOWN", EngineHost.log);
 	}

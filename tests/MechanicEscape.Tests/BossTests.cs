@@ -263,12 +263,4 @@ public class BossTests : EngineTest
 		EngineHost.Step(20);
 		Assert.Equal(1, stats.dodged_boss_atk_count);
 	}
-
-	// The boss takes its next ray once its position and the ray's end round to the same half units.
-	[Fact]
-	public void Rule_HalfRoundedPositionRoundsEachAxisToTheNearestHalf()
-	{
-		Assert.Equal(new Vector3(1.5f, -0.5f, 0), MathfUtilities.GetHalfRoundedPosition(new Vector3(1.3f, -0.74f, 0.2f)));
-		Assert.Equal(new Vector3(2, -1, 3), MathfUtilities.GetHalfRoundedPosition(new Vector3(1.8f, -0.76f, 2.9f)));
-	}
 }

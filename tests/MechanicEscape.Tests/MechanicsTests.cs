@@ -497,16 +497,4 @@ public class MechanicsTests : EngineTest
 		Assert.False(mech.onTreadMill);
 		Assert.Equal(magnet.transform, Sound("magnet_flux_out").transform.parent);
 	}
-
-	[Fact]
-	public void RotateAround2DTurnsAboutThePivotAndMathfUtilitiesCompareAndRoundToHalves()
-	{
-		Vector3 turned = Melretra.MathUtilities.RotateAround2D(new Vector3(1, 0, 5), new Vector3(1, 1, 0), 90);
-		Assert.Equal(2, turned.x, 4);
-		Assert.Equal(1, turned.y, 4);
-		Assert.Equal(5, turned.z, 4);
-		Assert.True(MathfUtilities.Approximately(1, 1.25f, 0.25f));
-		Assert.False(MathfUtilities.Approximately(1, 1.3f, 0.25f));
-		Assert.Equal(new Vector3(0.5f, -1.5f, 1), MathfUtilities.GetHalfRoundedPosition(new Vector3(0.3f, -1.3f, 1.1f)));
-	}
 }

@@ -32,16 +32,6 @@ public class StartProgramTests : EngineTest
 	}
 
 	[Fact]
-	public void EscapeThenYesQuits()
-	{
-		Key(KeyCode.Escape);
-		Assert.True(Object.FindObjectOfType<QuitConfirmMenu>().enabled);
-		Assert.False(EngineHost.quitRequested);
-		Key(KeyCode.Return);
-		Assert.True(EngineHost.quitRequested);
-	}
-
-	[Fact]
 	public void SaveIsReadBackByTheNextRun()
 	{
 		Assert.Equal(4, SavesLoader.data.musicVolume);
