@@ -123,6 +123,7 @@ public class LevelTests : EngineTest
 		Assert.Equal(1, mech.bigTVCount);
 		Assert.Contains("Death", level.sprite.triggers);
 
+		EngineHost.SetAxis("Keyboard Horizontal", 0);
 		mech.GetComponentInChildren<RespawnMech>().Respawn();
 		EngineHost.Step(15);
 		Assert.False(mech.dead);
@@ -134,9 +135,13 @@ public class LevelTests : EngineTest
 		ForgetLoadedSave();
 		Assert.Equal(1, save.deathCount);
 
-		// The black screen then fades out at overlayFadeOutSpeed (5: in 20 frames, not in 10).
+		// Back on the floor it died on, it stands there grounded, with no jump; the black screen then fades out at
+		// overlayFadeOutSpeed (5: in 20 frames, not in 10).
 		EngineHost.Step(12);
+		Assert.True(mech.isGrounded());
+		Assert.Equal(MoveController.State.idle, mech.moveController.mechState);
 		Assert.True(mech.blackScreen.enabled);
+		EngineHost.SetAxis("Keyboard Horizontal", 1);
 		EngineHost.Step(10);
 		Assert.False(mech.blackScreen.enabled);
 	}
@@ -548,9 +553,9 @@ public class LevelTests : EngineTest
 
 		EngineHost.SetAxis("Keyboard Horizontal", 0);
 		mech.transform.position = new Vector3(-10, 5, 0);
-		EngineHost.Step();
-		Assert.Equal(0, mech.footCollider.collisions);
 		EngineHost.Step(2);
+		Assert.Equal(0, mech.footCollider.collisions);
+		EngineHost.Step();
 		Assert.True(mech.isGrounded());
 		Assert.False(mech.leftCollider.isCollision());
 		EngineHost.Step();

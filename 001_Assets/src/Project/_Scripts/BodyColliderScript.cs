@@ -2,21 +2,24 @@ using UnityEngine;
 
 public class BodyColliderScript : MonoBehaviour {
 
+	// The contacts that held at the last physics step: each touching collider sends OnTriggerEnter, then OnTriggerStay.
 	public int collisions = 0;
 	public int validFramesCount = 0;
 
 	private int framesSinceContact;
+	private int contacts;
 
 	void OnTriggerEnter (Collider other) {
-		collisions++;
+		contacts++;
 	}
 
-	void OnTriggerExit (Collider other) {
-		if (collisions > 0)
-			collisions--;
+	void OnTriggerStay (Collider other) {
+		contacts++;
 	}
 
 	void FixedUpdate () {
+		collisions = contacts;
+		contacts = 0;
 		if (collisions > 0)
 			framesSinceContact = 0;
 		else
