@@ -53,7 +53,7 @@ namespace UnityEngine
 			missingScene = null;
 			Application.loadedLevel = 0;
 			Application.loadedLevelName = "";
-			persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MechanicEscape");
+			persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "MechanicEscape");
 		}
 
 		// The build list: Application.LoadLevel(name or index) builds the scene with its builder.
