@@ -93,7 +93,9 @@ namespace UnityEngine
 		{
 			if (destroyed) return;
 			foreach (Transform child in transform.children.ToList()) child.gameObject.DestroyNow();
-			foreach (Component c in components.Skip(1).ToList()) c.DestroyNow();	// the Transform (components[0]) goes last: they still reach it
+			// Every script gets OnDestroy while the object still has all its components; the Transform (components[0]) goes last.
+			foreach (Component c in components.Skip(1).ToList()) c.SendDestroy();
+			foreach (Component c in components.Skip(1).ToList()) { components.Remove(c); c.destroyed = true; }
 			if (transform.parentField != null) transform.parentField.children.Remove(transform);
 			destroyed = transform.destroyed = true;
 			EngineHost.objects.Remove(this);
@@ -128,12 +130,19 @@ namespace UnityEngine
 		internal override void DestroyNow()
 		{
 			if (destroyed) return;
+			SendDestroy();
+			gameObjectField.components.Remove(this);
+			destroyed = true;
+		}
+
+		// OnDisable and OnDestroy.
+		internal void SendDestroy()
+		{
+			if (destroyed) return;
 			if (this is Behaviour && ((Behaviour)this).enabledField && gameObjectField.activeInHierarchy)
 				EngineHost.Disable((Behaviour)this);
 			if (this is MonoBehaviour) ((MonoBehaviour)this).StopAllCoroutines();
 			if (this is MonoBehaviour && ((MonoBehaviour)this).awoken) ((MonoBehaviour)this).SendMessageNow("OnDestroy");
-			gameObjectField.components.Remove(this);
-			destroyed = true;
 		}
 	}
 

@@ -296,8 +296,8 @@ public class LevelTests : EngineTest
 			near.planTab = new[] { plane.gameObject };
 			near.planAnchorTab = new[] { LevelScene.Make<Transform>("Anchor", plane).gameObject };
 			near.speeds = new[] { 0.5f };
-			far = LevelScene.Make<Parallax2>("Parallax2");
-			far.gameObject.AddComponent<MeshFilter>();
+			// As a scene made in the editor holds them: the MeshFilter, then the script that uses it.
+			far = LevelScene.Make<MeshFilter>("Parallax2").gameObject.AddComponent<Parallax2>();
 			far.gameObject.AddComponent<MeshRenderer>();
 			far.parallaxMat = new Material(Shader.Find("Parallax"));
 		});
@@ -309,6 +309,12 @@ public class LevelTests : EngineTest
 		Assert.Equal(-cam.position.x * 0.5f, plane.localPosition.x, 1);
 		Assert.Equal(-cam.position.x, far.parallaxMat.GetVector("_offSet").x, 1);
 		Assert.Equal(cam, far.transform.parent);
+
+		// Leaving the level destroys the background, whose OnDestroy still finds its MeshFilter.
+		Application.LoadLevel("MenuLevels");
+		EngineHost.Step();
+		Assert.Equal("MenuLevels", Application.loadedLevelName);
+		Assert.True(far == null);
 	}
 
 	static AutoController.mechanicAction Act(float h, float duration)
