@@ -98,7 +98,7 @@ namespace UnityEngine
 		public static void SetLayerName(int layer, string name) { layerNames[layer] = name; }
 
 		// The Unity editor's part: the target's custom Editor draws its inspector with the named button pressed, or
-		// gets a mouse event in the scene view that sceneCamera shows.
+		// gets a mouse event in the scene view that sceneCamera shows; the scene view then repaints the scene's gizmos.
 		public static void InspectorGUI(Object target, string button)
 		{
 			GUILayout.pressed = button;
@@ -110,6 +110,8 @@ namespace UnityEngine
 			Event.current = e;
 			UnityEditor.HandleUtility.sceneCamera = sceneCamera;
 			UnityEditor.Editor.For(target).SceneGUI();
+			Gizmos.lines.Clear();
+			foreach (MonoBehaviour mb in Behaviours().Where(m => m.enabledField).ToList()) mb.SendMessageNow("OnDrawGizmos");
 		}
 
 		internal static void Write(object message)

@@ -230,10 +230,11 @@ namespace UnityEngine
 	public static class Gizmos
 	{
 		public static Color color = Color.white;
-		public static void DrawLine(Vector3 from, Vector3 to) { }
+		// The lines drawn in the scene view's last repaint, each with its colour.
+		public static readonly List<(Vector3 from, Vector3 to, Color color)> lines = new List<(Vector3 from, Vector3 to, Color color)>();
+		public static void DrawLine(Vector3 from, Vector3 to) { lines.Add((from, to, color)); }
 		public static void DrawSphere(Vector3 center, float radius) { }
 		public static void DrawCube(Vector3 center, Vector3 size) { }
-		public static void DrawWireCube(Vector3 center, Vector3 size) { }
 	}
 
 	public static class GUILayout
