@@ -3,8 +3,8 @@
 // answers as Steam does when no user is signed in. Only the members the game calls exist.
 namespace Steamworks
 {
-	public enum EResult { k_EResultOK = 1, k_EResultFail = 2, k_EResultInvalidParam = 8 }
-	public enum ENotificationPosition { k_EPositionTopLeft, k_EPositionTopRight, k_EPositionBottomLeft, k_EPositionBottomRight }
+	public enum EResult { k_EResultOK = 1, k_EResultInvalidParam = 8 }
+	public enum ENotificationPosition { k_EPositionBottomRight = 3 }
 
 	public struct AppId_t
 	{

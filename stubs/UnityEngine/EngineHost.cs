@@ -203,7 +203,6 @@ namespace UnityEngine
 			Resume("update");
 			Send("LateUpdate");
 			foreach (Camera camera in Camera.allCameras.OrderBy(c => c.depth)) camera.RenderFrame();
-			Resume("end");
 			Input.down.Clear();
 			Input.up.Clear();
 			foreach (KeyValuePair<float, Object> d in destroyQueue.Where(d => d.Key <= Time.time + 1e-5f).ToList())

@@ -72,7 +72,6 @@ namespace UnityEngine
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
-		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
 		public static GameObject Find(string name)
 		{
@@ -85,9 +84,6 @@ namespace UnityEngine
 			}
 			return EngineHost.objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineHost.objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
 
 		internal override void DestroyNow()
 		{
@@ -123,7 +119,6 @@ namespace UnityEngine
 		public Collider collider { get { return gameObjectField.collider; } }
 		public AudioSource audio { get { return gameObjectField.audio; } }
 		public Camera camera { get { return gameObjectField.camera; } }
-		public ParticleEmitter particleEmitter { get { return gameObjectField.particleEmitter; } }
 
 		internal override void DestroyNow()
 		{

@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal bool awoken, started;
 		[NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-		public bool useGUILayout = true;
 
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 
@@ -73,8 +72,6 @@ namespace UnityEngine
 			if (time > 0) yield return new WaitForSeconds(time);
 			SendMessageNow(methodName);
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }
@@ -86,7 +83,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -111,13 +107,12 @@ namespace UnityEngine
 			owner.coroutines.Remove(this);
 		}
 
-		// Is the coroutine waiting for nothing more in this phase ("update", "fixed" or "end")?
+		// Is the coroutine waiting for nothing more in this phase ("update" or "fixed")?
 		internal bool Ready(string phase)
 		{
 			if (waitingFor == null) return phase == "update" && Time.frameCount > waitFrame;
 			if (waitingFor is WaitForSeconds) return phase == "update" && Time.time >= resumeTime - 1e-5f;
 			if (waitingFor is WaitForFixedUpdate) return phase == "fixed";
-			if (waitingFor is WaitForEndOfFrame) return phase == "end";
 			if (waitingFor is Coroutine) return ((Coroutine)waitingFor).done && phase == "update";
 			if (waitingFor is AsyncOperation) return ((AsyncOperation)waitingFor).isDone && phase == "update";
 			return phase == "update";

@@ -21,7 +21,6 @@ namespace UnityEngine
 		public virtual string name { get { return _name; } set { _name = value; } }
 		public HideFlags hideFlags;
 
-		public int GetInstanceID() { return instanceID; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object o) { return o is Object && this == (Object)o; }
 		public override int GetHashCode() { return instanceID; }

@@ -6,20 +6,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-
 	public sealed class Rigidbody : Component
 	{
 		public Vector3 velocity;
 		public bool useGravity = true;
 		public bool isKinematic;
-		public float mass = 1;
-		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-		public void AddForce(Vector3 force, ForceMode mode)
-		{
-			bool perMass = mode == ForceMode.Force || mode == ForceMode.Impulse, perTime = mode == ForceMode.Force || mode == ForceMode.Acceleration;
-			velocity += force * (perMass ? 1 / mass : 1) * (perTime ? Time.fixedDeltaTime : 1);
-		}
+		public void AddForce(Vector3 force) { velocity += force * Time.fixedDeltaTime; }	// a mass of 1, as the game leaves it
 		public void WakeUp() { }
 	}
 
@@ -92,17 +84,12 @@ namespace UnityEngine
 	public class Collision
 	{
 		public Collider collider { get; internal set; }
-		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	public struct RaycastHit
 	{
 		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
-		public float distance { get; internal set; }
+		internal float distance;	// to keep the nearest hit
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
 
@@ -148,8 +135,8 @@ namespace UnityEngine
 						contacts.Add(pair);
 						if (!contactPairs.Contains(pair))
 						{
-							Send(own, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = v });
-							Send(other, "OnCollisionEnter", new Collision { collider = own, relativeVelocity = -v });
+							Send(own, "OnCollisionEnter", new Collision { collider = other });
+							Send(other, "OnCollisionEnter", new Collision { collider = own });
 						}
 					}
 			}
@@ -189,9 +176,7 @@ namespace UnityEngine
 					if (!mb.destroyed && mb.awoken) mb.SendMessageNow(message, argument);
 		}
 
-		public static bool Raycast(Ray ray, float distance) { return Raycast(ray, distance, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, float distance, int layerMask) { RaycastHit hit; return Raycast(ray, out hit, distance, layerMask); }
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit, distance, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask)
 		{
 			hit = new RaycastHit { distance = float.MaxValue };
@@ -210,7 +195,7 @@ namespace UnityEngine
 					miss = near > far;
 				}
 				if (!miss && near < hit.distance)
-					hit = new RaycastHit { collider = c, distance = near, point = ray.GetPoint(near) };
+					hit = new RaycastHit { collider = c, distance = near };
 			}
 			return hit.collider != null;
 		}

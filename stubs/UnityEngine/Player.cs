@@ -34,18 +34,13 @@ namespace UnityEngine
 		internal static string[] joysticks = new string[0];
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 		public static float GetAxis(string name)
 		{
 			float v;
 			axes.TryGetValue(name, out v);
 			return v;
 		}
-		public static float GetAxisRaw(string name) { return GetAxis(name); }
 		public static string[] GetJoystickNames() { return joysticks.ToArray(); }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
-		public static bool anyKey { get { return held.Count > 0 || axes.Values.Any(v => v != 0); } }
 		public static Vector3 mousePosition { get; internal set; }
 	}
 
@@ -55,7 +50,6 @@ namespace UnityEngine
 		public static int loadedLevel { get; internal set; }
 		public static string loadedLevelName { get; internal set; }
 		public static string persistentDataPath { get { Directory.CreateDirectory(EngineHost.persistentDataPath); return EngineHost.persistentDataPath; } }
-		public static bool isEditor { get { return false; } }
 
 		public static void Quit() { EngineHost.quitRequested = true; }
 		public static void LoadLevel(string name) { EngineHost.RequestLoad(new AsyncOperation(name)); }
@@ -72,7 +66,7 @@ namespace UnityEngine
 	public static class Screen
 	{
 		public static int width = 1920, height = 1080;
-		public static bool showCursor = true, lockCursor, fullScreen = true;
+		public static bool showCursor = true, lockCursor;
 	}
 
 	public static class Debug
@@ -85,8 +79,6 @@ namespace UnityEngine
 		public static void LogError(object message, Object context) { EngineHost.Write(message); }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 
 	public static class Resources
@@ -148,7 +140,6 @@ namespace UnityEngine
 			for (int i = 0; i < 32; i++) if (EngineHost.layerNames[i] == name) return i;
 			return -1;
 		}
-		public static string LayerToName(int layer) { return EngineHost.layerNames[layer] ?? ""; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }

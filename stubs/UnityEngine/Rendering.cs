@@ -56,7 +56,6 @@ namespace UnityEngine
 			return transform.position + transform.rotation * l;
 		}
 		public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z)); }
-		public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
 		public Ray ScreenPointToRay(Vector3 s) { Vector3 p = ScreenToWorldPoint(s); return new Ray(p, transform.forward); }
 
 		public int renderCount { get; private set; }
@@ -88,9 +87,7 @@ namespace UnityEngine
 		public Material sharedMaterial;
 		public Material material { get { return sharedMaterial ?? (sharedMaterial = new Material()); } set { sharedMaterial = value; } }
 		public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.FirstOrDefault(); } }
-		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
 		public string sortingLayerName = "Default";
-		public int sortingOrder;
 	}
 
 	public sealed class SpriteRenderer : Renderer
@@ -117,8 +114,7 @@ namespace UnityEngine
 		public Color[] colors = new Color[0];
 		public int vertexCount { get { return vertices.Length; } }
 		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; triangles = new int[0]; uv = uv1 = uv2 = new Vector2[0]; colors = new Color[0]; }
-		public void RecalculateNormals() { normals = vertices.Select(v => Vector3.back).ToArray(); }
-		public void RecalculateBounds() { }
+		public void RecalculateNormals() { }
 		public void Optimize() { }
 	}
 
@@ -144,7 +140,6 @@ namespace UnityEngine
 		public Material() : this((Shader)null) { }
 
 		T Get<T>(string name) { object v; return properties.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
-		public bool HasProperty(string name) { return properties.ContainsKey(name); }
 		public void SetFloat(string name, float value) { properties[name] = value; }
 		public float GetFloat(string name) { return Get<float>(name); }
 		public void SetVector(string name, Vector4 value) { properties[name] = value; }
@@ -181,12 +176,8 @@ namespace UnityEngine
 		public RenderTextureFormat format;
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
-		public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
-		public static RenderTexture GetTemporary(int width, int height, int depth) { return new RenderTexture(width, height, depth); }
 		public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format) { return new RenderTexture(width, height, depth, format); }
 		public static void ReleaseTemporary(RenderTexture texture) { }
-		public bool Create() { return true; }
-		public void Release() { }
 	}
 
 	public sealed class MovieTexture : Texture
