@@ -38,8 +38,6 @@ namespace UnityEngine
 			if (wasActive && !activeInHierarchy) EngineHost.Disable(this);
 		}
 
-		public bool CompareTag(string t) { return tag == t; }
-
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
 		{
@@ -106,10 +104,8 @@ namespace UnityEngine
 		public string tag { get { return gameObjectField.tag; } set { gameObjectField.tag = value; } }
 		public bool CompareTag(string t) { return gameObjectField.tag == t; }
 
-		public Component GetComponent(Type type) { return gameObjectField.GetComponent(type); }
 		public T GetComponent<T>() { return gameObjectField.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return gameObjectField.GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return gameObjectField.GetComponents(type); }
 		public T GetComponentInChildren<T>() { return gameObjectField.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return gameObjectField.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }

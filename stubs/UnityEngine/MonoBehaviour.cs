@@ -59,8 +59,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(string methodName) { foreach (Coroutine c in coroutines.Where(c => c.methodName == methodName).ToList()) c.Stop(); }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines.Where(c => c.routines.Contains(routine)).ToList()) c.Stop(); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
 		public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToList()) c.Stop(); }
 
 		public void Invoke(string methodName, float time)
@@ -144,7 +142,6 @@ namespace UnityEngine
 		internal readonly string scene;
 		public bool allowSceneActivation = true;
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1 : 0.9f; } }
 		internal AsyncOperation(string scene) { this.scene = scene; }
 	}
 }

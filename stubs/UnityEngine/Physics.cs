@@ -96,7 +96,6 @@ namespace UnityEngine
 	public static class Physics
 	{
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
-		public const int DefaultRaycastLayers = -5;
 
 		internal static HashSet<KeyValuePair<Collider, Collider>> triggerPairs = new HashSet<KeyValuePair<Collider, Collider>>();
 		internal static HashSet<KeyValuePair<Collider, Collider>> contactPairs = new HashSet<KeyValuePair<Collider, Collider>>();

@@ -41,7 +41,6 @@ namespace UnityEngine
 			return v;
 		}
 		public static string[] GetJoystickNames() { return joysticks.ToArray(); }
-		public static Vector3 mousePosition { get; internal set; }
 	}
 
 	public static class Application
@@ -60,7 +59,6 @@ namespace UnityEngine
 			EngineHost.RequestLoad(op);
 			return op;
 		}
-		public static AsyncOperation LoadLevelAsync(int index) { return LoadLevelAsync(EngineHost.SceneName(index)); }
 	}
 
 	public static class Screen
@@ -72,13 +70,8 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { EngineHost.Write(message); }
-		public static void Log(object message, Object context) { EngineHost.Write(message); }
 		public static void LogWarning(object message) { EngineHost.Write(message); }
-		public static void LogWarning(object message, Object context) { EngineHost.Write(message); }
 		public static void LogError(object message) { EngineHost.Write(message); }
-		public static void LogError(object message, Object context) { EngineHost.Write(message); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 	}
 
 	public static class Resources

@@ -12,9 +12,7 @@ namespace UnityEngine
 
 	public sealed class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5;
-		public float fieldOfView = 60;
 		public float depth;
 		public int cullingMask = -1;
 		public Color backgroundColor = Color.black;
@@ -36,7 +34,7 @@ namespace UnityEngine
 
 		public void CopyFrom(Camera other)
 		{
-			orthographic = other.orthographic; orthographicSize = other.orthographicSize; fieldOfView = other.fieldOfView;
+			orthographicSize = other.orthographicSize;
 			depth = other.depth; cullingMask = other.cullingMask; backgroundColor = other.backgroundColor;
 			clearFlags = other.clearFlags; targetTexture = other.targetTexture; renderingPath = other.renderingPath;
 			rect = other.rect; aspectField = other.aspectField;
@@ -58,14 +56,11 @@ namespace UnityEngine
 		public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z)); }
 		public Ray ScreenPointToRay(Vector3 s) { Vector3 p = ScreenToWorldPoint(s); return new Ray(p, transform.forward); }
 
-		public int renderCount { get; private set; }
-
 		// Renders into targetTexture: the camera's scripts get OnPreRender, then its image effects run.
 		public void Render() { RenderFrame(); }
 
 		internal void RenderFrame()
 		{
-			renderCount++;
 			List<MonoBehaviour> scripts = gameObject.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.started).ToList();
 			foreach (MonoBehaviour mb in scripts) mb.SendMessageNow("OnPreRender");
 			List<MonoBehaviour> effects = scripts.Where(m => m.HasMessage("OnRenderImage")).ToList();
@@ -86,14 +81,12 @@ namespace UnityEngine
 		public bool enabled { get { return enabledField; } set { enabledField = value; } }
 		public Material sharedMaterial;
 		public Material material { get { return sharedMaterial ?? (sharedMaterial = new Material()); } set { sharedMaterial = value; } }
-		public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.FirstOrDefault(); } }
 		public string sortingLayerName = "Default";
 	}
 
 	public sealed class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
-		public Color color = Color.white;
 	}
 
 	public sealed class MeshRenderer : Renderer { }
@@ -146,7 +139,6 @@ namespace UnityEngine
 		public Vector4 GetVector(string name) { return Get<Vector4>(name); }
 		public void SetColor(string name, Color value) { properties[name] = value; }
 		public Color GetColor(string name) { return Get<Color>(name); }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name); }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -184,26 +176,20 @@ namespace UnityEngine
 	{
 		public bool isPlaying { get; private set; }
 		public float duration;
-		public bool loop;
 		public void Play() { isPlaying = true; }
-		public void Pause() { isPlaying = false; }
 		public void Stop() { isPlaying = false; }
 	}
 
-	public sealed class Sprite : Object
-	{
-		public Rect rect;
-	}
+	public sealed class Sprite : Object { }
 
 	public static class Graphics
 	{
 		// What the last Blit drew, with which material: nothing is drawn, tests read this.
 		public static Material lastBlitMaterial { get; private set; }
-		public static int blitCount { get; private set; }
 		public static int lastBlitPass { get; private set; }
 		public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null, -1); }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest, mat, -1); }
-		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { lastBlitMaterial = mat; lastBlitPass = pass; blitCount++; }
+		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { lastBlitMaterial = mat; lastBlitPass = pass; }
 	}
 
 	public sealed class TextMesh : Component
@@ -215,7 +201,6 @@ namespace UnityEngine
 	public sealed class ParticleEmitter : Component
 	{
 		public bool emit = true;
-		public bool enabled = true;
 	}
 
 	public static class Gizmos
