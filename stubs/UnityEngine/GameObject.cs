@@ -38,8 +38,6 @@ namespace UnityEngine
 			if (wasActive && !activeInHierarchy) EngineHost.Disable(this);
 		}
 
-		public bool CompareTag(string t) { return tag == t; }
-
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
 		{
@@ -72,7 +70,6 @@ namespace UnityEngine
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
-		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
 		public static GameObject Find(string name)
 		{
@@ -85,9 +82,6 @@ namespace UnityEngine
 			}
 			return EngineHost.objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineHost.objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
 
 		internal override void DestroyNow()
 		{
@@ -112,10 +106,8 @@ namespace UnityEngine
 		public string tag { get { return gameObjectField.tag; } set { gameObjectField.tag = value; } }
 		public bool CompareTag(string t) { return gameObjectField.tag == t; }
 
-		public Component GetComponent(Type type) { return gameObjectField.GetComponent(type); }
 		public T GetComponent<T>() { return gameObjectField.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return gameObjectField.GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return gameObjectField.GetComponents(type); }
 		public T GetComponentInChildren<T>() { return gameObjectField.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return gameObjectField.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
@@ -125,7 +117,6 @@ namespace UnityEngine
 		public Collider collider { get { return gameObjectField.collider; } }
 		public AudioSource audio { get { return gameObjectField.audio; } }
 		public Camera camera { get { return gameObjectField.camera; } }
-		public ParticleEmitter particleEmitter { get { return gameObjectField.particleEmitter; } }
 
 		internal override void DestroyNow()
 		{

@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal bool awoken, started;
 		[NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-		public bool useGUILayout = true;
 
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 
@@ -60,8 +59,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(string methodName) { foreach (Coroutine c in coroutines.Where(c => c.methodName == methodName).ToList()) c.Stop(); }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines.Where(c => c.routines.Contains(routine)).ToList()) c.Stop(); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
 		public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToList()) c.Stop(); }
 
 		public void Invoke(string methodName, float time)
@@ -73,8 +70,6 @@ namespace UnityEngine
 			if (time > 0) yield return new WaitForSeconds(time);
 			SendMessageNow(methodName);
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }
@@ -86,7 +81,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -111,13 +105,12 @@ namespace UnityEngine
 			owner.coroutines.Remove(this);
 		}
 
-		// Is the coroutine waiting for nothing more in this phase ("update", "fixed" or "end")?
+		// Is the coroutine waiting for nothing more in this phase ("update" or "fixed")?
 		internal bool Ready(string phase)
 		{
 			if (waitingFor == null) return phase == "update" && Time.frameCount > waitFrame;
 			if (waitingFor is WaitForSeconds) return phase == "update" && Time.time >= resumeTime - 1e-5f;
 			if (waitingFor is WaitForFixedUpdate) return phase == "fixed";
-			if (waitingFor is WaitForEndOfFrame) return phase == "end";
 			if (waitingFor is Coroutine) return ((Coroutine)waitingFor).done && phase == "update";
 			if (waitingFor is AsyncOperation) return ((AsyncOperation)waitingFor).isDone && phase == "update";
 			return phase == "update";
@@ -149,7 +142,6 @@ namespace UnityEngine
 		internal readonly string scene;
 		public bool allowSceneActivation = true;
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1 : 0.9f; } }
 		internal AsyncOperation(string scene) { this.scene = scene; }
 	}
 }

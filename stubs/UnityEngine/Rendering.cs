@@ -12,9 +12,7 @@ namespace UnityEngine
 
 	public sealed class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5;
-		public float fieldOfView = 60;
 		public float depth;
 		public int cullingMask = -1;
 		public Color backgroundColor = Color.black;
@@ -36,7 +34,7 @@ namespace UnityEngine
 
 		public void CopyFrom(Camera other)
 		{
-			orthographic = other.orthographic; orthographicSize = other.orthographicSize; fieldOfView = other.fieldOfView;
+			orthographicSize = other.orthographicSize;
 			depth = other.depth; cullingMask = other.cullingMask; backgroundColor = other.backgroundColor;
 			clearFlags = other.clearFlags; targetTexture = other.targetTexture; renderingPath = other.renderingPath;
 			rect = other.rect; aspectField = other.aspectField;
@@ -56,17 +54,13 @@ namespace UnityEngine
 			return transform.position + transform.rotation * l;
 		}
 		public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z)); }
-		public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
 		public Ray ScreenPointToRay(Vector3 s) { Vector3 p = ScreenToWorldPoint(s); return new Ray(p, transform.forward); }
-
-		public int renderCount { get; private set; }
 
 		// Renders into targetTexture: the camera's scripts get OnPreRender, then its image effects run.
 		public void Render() { RenderFrame(); }
 
 		internal void RenderFrame()
 		{
-			renderCount++;
 			List<MonoBehaviour> scripts = gameObject.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.started).ToList();
 			foreach (MonoBehaviour mb in scripts) mb.SendMessageNow("OnPreRender");
 			List<MonoBehaviour> effects = scripts.Where(m => m.HasMessage("OnRenderImage")).ToList();
@@ -87,16 +81,12 @@ namespace UnityEngine
 		public bool enabled { get { return enabledField; } set { enabledField = value; } }
 		public Material sharedMaterial;
 		public Material material { get { return sharedMaterial ?? (sharedMaterial = new Material()); } set { sharedMaterial = value; } }
-		public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.FirstOrDefault(); } }
-		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
 		public string sortingLayerName = "Default";
-		public int sortingOrder;
 	}
 
 	public sealed class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
-		public Color color = Color.white;
 	}
 
 	public sealed class MeshRenderer : Renderer { }
@@ -117,8 +107,7 @@ namespace UnityEngine
 		public Color[] colors = new Color[0];
 		public int vertexCount { get { return vertices.Length; } }
 		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; triangles = new int[0]; uv = uv1 = uv2 = new Vector2[0]; colors = new Color[0]; }
-		public void RecalculateNormals() { normals = vertices.Select(v => Vector3.back).ToArray(); }
-		public void RecalculateBounds() { }
+		public void RecalculateNormals() { }
 		public void Optimize() { }
 	}
 
@@ -144,14 +133,12 @@ namespace UnityEngine
 		public Material() : this((Shader)null) { }
 
 		T Get<T>(string name) { object v; return properties.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
-		public bool HasProperty(string name) { return properties.ContainsKey(name); }
 		public void SetFloat(string name, float value) { properties[name] = value; }
 		public float GetFloat(string name) { return Get<float>(name); }
 		public void SetVector(string name, Vector4 value) { properties[name] = value; }
 		public Vector4 GetVector(string name) { return Get<Vector4>(name); }
 		public void SetColor(string name, Color value) { properties[name] = value; }
 		public Color GetColor(string name) { return Get<Color>(name); }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name); }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -181,38 +168,28 @@ namespace UnityEngine
 		public RenderTextureFormat format;
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
-		public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
-		public static RenderTexture GetTemporary(int width, int height, int depth) { return new RenderTexture(width, height, depth); }
 		public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format) { return new RenderTexture(width, height, depth, format); }
 		public static void ReleaseTemporary(RenderTexture texture) { }
-		public bool Create() { return true; }
-		public void Release() { }
 	}
 
 	public sealed class MovieTexture : Texture
 	{
 		public bool isPlaying { get; private set; }
 		public float duration;
-		public bool loop;
 		public void Play() { isPlaying = true; }
-		public void Pause() { isPlaying = false; }
 		public void Stop() { isPlaying = false; }
 	}
 
-	public sealed class Sprite : Object
-	{
-		public Rect rect;
-	}
+	public sealed class Sprite : Object { }
 
 	public static class Graphics
 	{
 		// What the last Blit drew, with which material: nothing is drawn, tests read this.
 		public static Material lastBlitMaterial { get; private set; }
-		public static int blitCount { get; private set; }
 		public static int lastBlitPass { get; private set; }
 		public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null, -1); }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest, mat, -1); }
-		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { lastBlitMaterial = mat; lastBlitPass = pass; blitCount++; }
+		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { lastBlitMaterial = mat; lastBlitPass = pass; }
 	}
 
 	public sealed class TextMesh : Component
@@ -224,7 +201,6 @@ namespace UnityEngine
 	public sealed class ParticleEmitter : Component
 	{
 		public bool emit = true;
-		public bool enabled = true;
 	}
 
 	public static class Gizmos
