@@ -41,7 +41,7 @@ namespace UnityEngine
 			fixedTimeLeft = 0;
 			Time.time = Time.deltaTime = 0;
 			Time.frameCount = 0;
-			Input.held.Clear(); Input.down.Clear(); Input.up.Clear(); Input.axes.Clear();
+			Input.held.Clear(); Input.axes.Clear();
 			Input.joysticks = new string[0];
 			Array.Clear(layerNames, 0, 32);
 			layerNames[0] = "Default"; layerNames[1] = "TransparentFX"; layerNames[2] = "Ignore Raycast"; layerNames[4] = "Water"; layerNames[5] = "UI";
@@ -91,8 +91,8 @@ namespace UnityEngine
 
 		internal static void RequestLoad(AsyncOperation op) { pendingLoad = op; }
 
-		public static void Press(KeyCode key) { if (Input.held.Add(key)) Input.down.Add(key); }
-		public static void Release(KeyCode key) { if (Input.held.Remove(key)) Input.up.Add(key); }
+		public static void Press(KeyCode key) { Input.held.Add(key); }
+		public static void Release(KeyCode key) { Input.held.Remove(key); }
 		public static void SetAxis(string name, float value) { Input.axes[name] = value; }
 		public static void SetJoystickNames(params string[] names) { Input.joysticks = names; }
 		public static void SetLayerName(int layer, string name) { layerNames[layer] = name; }
@@ -205,8 +205,6 @@ namespace UnityEngine
 			Resume("update");
 			Send("LateUpdate");
 			foreach (Camera camera in Camera.allCameras.OrderBy(c => c.depth)) camera.RenderFrame();
-			Input.down.Clear();
-			Input.up.Clear();
 			foreach (KeyValuePair<float, Object> d in destroyQueue.Where(d => d.Key <= Time.time + 1e-5f).ToList())
 			{
 				destroyQueue.Remove(d);

@@ -1,5 +1,5 @@
 // Stand-in for Unity 4's GameObject, Component and Behaviour, so that the game's scripts run here:
-// components, active state, layer, tag, lookup by type, name and tag; the shortcuts rigidbody, renderer...
+// components, active state, layer, tag, lookup by type and name; the shortcuts rigidbody, renderer...
 using System;
 using System.Collections.Generic;
 using System.Linq;
