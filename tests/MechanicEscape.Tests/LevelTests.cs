@@ -135,8 +135,8 @@ public class LevelTests : EngineTest
 		ForgetLoadedSave();
 		Assert.Equal(1, save.deathCount);
 
-		// Back on the floor it died on, it stands there grounded, with no jump; the black screen then fades out at
-		// overlayFadeOutSpeed (5: in 20 frames, not in 10).
+		// Back on the floor it died on, it is grounded with no jump; the black screen then fades out at overlayFadeOutSpeed
+		// (5: in 20 frames, not in 10).
 		EngineHost.Step(12);
 		Assert.True(mech.isGrounded());
 		Assert.Equal(MoveController.State.idle, mech.moveController.mechState);

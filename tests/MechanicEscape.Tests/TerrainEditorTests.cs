@@ -44,16 +44,16 @@ public class TerrainEditorTests : EngineTest
 		Assert.Equal(36, PreviewMesh().vertexCount);
 	}
 
-	// After a scene-view event the scene view repaints the grid: a line a row and a column, border colour every gridScale.
+	// The scene view repaints the grid after an event: a line a row and a column, border colour every gridScale.
 	[Fact]
 	public void SceneViewDrawsTheMapGridWhileDrawingIsOnAndTheMapShown()
 	{
 		terrain.map = new MechanicInfantryTerrainEditor.levelCreationMap(6, 3);
 		Mouse(1, 1, button: 1);
 		Assert.Equal("BLLLBLLLLBL", string.Concat(Gizmos.lines.Select(l => l.color == terrain.gridBorderColor ? "B" : l.color == terrain.gridLineColor ? "L" : "?")));
-		Assert.Equal((new Vector3(-1, -0.5f, 0), new Vector3(6, -0.5f, 0)), (Gizmos.lines[0].from, Gizmos.lines[0].to));
-		Assert.Equal((new Vector3(-1, 2.5f, 0), new Vector3(6, 2.5f, 0)), (Gizmos.lines[3].from, Gizmos.lines[3].to));
-		Assert.Equal((new Vector3(5.5f, -1, 0), new Vector3(5.5f, 3, 0)), (Gizmos.lines[10].from, Gizmos.lines[10].to));
+		Assert.Equal((new Vector3(-1, -0.5f, 0), new Vector3(6, -0.5f, 0), terrain.gridBorderColor), Gizmos.lines[0]);
+		Assert.Equal((new Vector3(-1, 2.5f, 0), new Vector3(6, 2.5f, 0), terrain.gridLineColor), Gizmos.lines[3]);
+		Assert.Equal((new Vector3(5.5f, -1, 0), new Vector3(5.5f, 3, 0), terrain.gridLineColor), Gizmos.lines[10]);
 
 		terrain.drawEnable = false;
 		Mouse(1, 1, button: 1);
