@@ -1,5 +1,6 @@
 // Stand-in for Unity 4's audio and animation, so that the game's scripts run here: no sound is played and
-// no clip is animated; sources, filters and animators keep the state the scripts set, for tests to read.
+// no clip is animated; sources, filters and animators keep the state the scripts set, for tests to read,
+// and an animator's current state is the one the host or a test sets, as its animator controller would.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -31,8 +32,7 @@ namespace UnityEngine
 
 	public struct AnimatorStateInfo
 	{
-		// No clip is animated, so the animator is in no named state.
-		public int nameHash { get { return Animator.StringToHash(""); } }
+		public int nameHash;
 	}
 
 	public sealed class Animator : Behaviour
@@ -41,6 +41,8 @@ namespace UnityEngine
 		public readonly List<string> triggers = new List<string>();
 		public float speed = 1;
 		public RuntimeAnimatorController runtimeAnimatorController;
+		// The state that the animator controller would be in: the host or a test sets it.
+		public string currentState = "";
 
 		public static int StringToHash(string name) { return name.GetHashCode(); }
 		T Get<T>(string name) { object v; return parameters.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
@@ -49,6 +51,6 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { parameters[name] = value; }
 		public float GetFloat(string name) { return Get<float>(name); }
 		public void SetTrigger(string name) { triggers.Add(name); }
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo(); }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { nameHash = StringToHash(currentState) }; }
 	}
 }
