@@ -274,6 +274,39 @@ public class MechanicsTests : EngineTest
 		AssertAt(10, 3, hum.transform.position);
 	}
 
+	// The test plays the sources' animator controller: it sets the state that they are in.
+	[Fact]
+	public void X9_BlinkingArcFollowsItsSourcesStateAndKills()
+	{
+		LightingChainAlt chain = null;
+		Play(s =>
+		{
+			chain = LevelScene.Make<LightingChainAlt>("ChainAlt", null, -4, 1);
+			chain.link = chain.blinkingObject = LevelScene.Block("Arc", LevelScene.Deathly, -4, 1, 2, 1, true).gameObject;
+			chain.SourceAnimators = new[] { LevelScene.Make<Animator>("Source1", null, -5, 1), LevelScene.Make<Animator>("Source2", null, -3, 1) };
+			chain.startDelay = 2;
+			chain.altPulsationTime = 1.5f;
+		});
+		Wait(3.6f);
+		foreach (Animator source in chain.SourceAnimators)
+		{
+			Assert.True(source.GetBool("Active"));
+			Assert.Equal("Switch", source.triggers.Last());
+		}
+		Assert.False(chain.blinkingObject.activeSelf);
+		foreach (Animator source in chain.SourceAnimators) source.currentState = "Base.Active";
+		EngineHost.Step();
+		Assert.True(chain.blinkingObject.activeSelf);
+		foreach (Animator source in chain.SourceAnimators) source.currentState = "Base.Idle";
+		EngineHost.Step();
+		Assert.False(chain.blinkingObject.activeSelf);
+		Put(-4, 0);
+		Assert.False(mech.dead);
+		foreach (Animator source in chain.SourceAnimators) source.currentState = "Base.Active";
+		Wait(0.2f);
+		Assert.True(mech.dead);
+	}
+
 	static MagnetPlatScript Magnet()
 	{
 		MagnetEffectManager effects = LevelScene.Make<MagnetEffectManager>("MagnetEffects");
