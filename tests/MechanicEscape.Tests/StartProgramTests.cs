@@ -31,9 +31,12 @@ public class StartProgramTests : EngineTest
 		Assert.False(Object.FindObjectOfType<MainMenuManager>().enabled);
 	}
 
+	// The first run, with neither a save nor the seed at hand, starts from the defaults.
 	[Fact]
 	public void SaveIsReadBackByTheNextRun()
 	{
+		Directory.SetCurrentDirectory(saveFolder);
+		ForgetLoadedSave();
 		Assert.Equal(4, SavesLoader.data.musicVolume);
 		Assert.True(SavesLoader.data.worldArray[0].levelArray[0].unlocked);
 		SavesLoader.data.musicVolume = 7;

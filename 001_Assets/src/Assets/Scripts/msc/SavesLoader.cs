@@ -41,6 +41,7 @@ public class zenmevik
         private static string achievementPath = "gruiiiokaaah";
         private static string firstLaunchPath = "gruiiiokaaaah";
         private static string currentLevelPath = "gruiiiokaaaaah";
+        private static string newOutfitPath = "gruiiiokaaaaaah";
 
         public r(SerializationInfo info, StreamingContext context) {
             worldArray = (p[])info.GetValue(worldArrayPath, typeof(p[]));
@@ -53,6 +54,10 @@ public class zenmevik
             achievements = (t)info.GetValue(achievementPath, typeof(t));
             firstLaunch = (bool)info.GetValue(firstLaunchPath, typeof(bool));
             currentLevel = (int)info.GetValue(currentLevelPath, typeof(int));
+            foreach(SerializationEntry entry in info) {
+                if(entry.Name == newOutfitPath)
+                    newOutfit = (bool)entry.Value;
+            }
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context) {
@@ -66,6 +71,7 @@ public class zenmevik
             info.AddValue(achievementPath, achievements);
             info.AddValue(firstLaunchPath, firstLaunch);
             info.AddValue(currentLevelPath, currentLevel);
+            info.AddValue(newOutfitPath, newOutfit);
         }
 
         public int totalDeath {
@@ -262,8 +268,12 @@ public static class SavesLoader
         Stream destination = File.Open(Application.persistentDataPath + '/' + savedDataPath, FileMode.Create);
         BinaryFormatter formatter = new BinaryFormatter();
         formatter.Binder = new VersionDeserializationBinder();
-        formatter.Serialize(destination, data);
-        destination.Close();
+        try {
+            formatter.Serialize(destination, data);
+        }
+        finally {
+            destination.Close();
+        }
     }
 
     public static bool isLevelUnlocked(int currentLevel) {
@@ -279,16 +289,22 @@ public static class SavesLoader
         Stream destination;
         if(File.Exists(Application.persistentDataPath + '/' + savedDataPath))
             destination = File.Open(Application.persistentDataPath + '/' + savedDataPath, FileMode.Open);
-        else
+        else if(File.Exists(savedDataPath))
             destination = File.Open(savedDataPath, FileMode.Open);
+        else
+            return;
 
 
         BinaryFormatter formatter = new BinaryFormatter();
         formatter.Binder = new VersionDeserializationBinder();
 
-        if(destination.Length > 0) {
-            _data = (zenmevik.r)formatter.Deserialize(destination);
+        try {
+            if(destination.Length > 0) {
+                _data = (zenmevik.r)formatter.Deserialize(destination);
+            }
         }
-        destination.Close();
+        finally {
+            destination.Close();
+        }
     }
 }
