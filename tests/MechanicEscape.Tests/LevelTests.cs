@@ -431,12 +431,14 @@ public class LevelTests : EngineTest
 		phase.ActivePhase();
 		EngineHost.Step(20);
 		Assert.True(phase.phaseActive && phase.debugDisplay.activeSelf);
+		Assert.Equal(0.6f, phase.getRemainingTime(), 3);
 		EngineHost.Step(10);
 		Assert.False(phase.phaseActive || phase.debugDisplay.activeSelf);
 		Assert.Equal(1, ends);
 		phase.ActivePhase();
 		Assert.False(phase.phaseActive);
 		EngineHost.Step(25);
+		Assert.Equal(0, phase.getRemainingTime());
 		phase.ActivePhase();
 		Assert.True(phase.phaseActive);
 	}

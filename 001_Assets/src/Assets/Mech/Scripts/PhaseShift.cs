@@ -37,7 +37,7 @@ public class PhaseShift : MonoBehaviour
     }
 
     public float getRemainingTime() {
-        float res = currentTimePhase - cooldownDuration;
+        float res = cooldownDuration - currentTimePhase;
         return (res < 0) ? 0 : res;
     }
 }
