@@ -181,5 +181,11 @@ public class TerrainEditorTests : EngineTest
 		Assert.Equal(new[] { 0, 3, 1, 3, 2, 1, 4, 7, 5, 7, 6, 5 }, joined.triangles);
 		Assert.Equal(new Vector3(2, 1, 0), joined.vertices[7]);
 		Assert.Equal(new Vector2(0.5f, 0.5f), joined.uv2[5]);
+
+		// Joined again, with a rect part (no second UVs) and a copy of b: the same shifts, and the copy keeps b's second UVs.
+		Mesh again = MeshTools.MeshPart.CreateMeshFromParts(new[] { a, b, new MeshTools.MeshPart(new Rect(0, 0, 1, 1), 4, 4, false), new MeshTools.MeshPart(b) });
+		Assert.Equal(joined.triangles, again.triangles.Take(12));
+		Assert.Equal(16, again.uv2.Length);
+		Assert.Equal(new Vector2(0.5f, 0.5f), again.uv2[13]);
 	}
 }

@@ -146,6 +146,10 @@ namespace Melretra
 				o.triangles.CopyTo(triangles,0);
 				uvs1 = new Vector2[o.uvs1.Length];
 				o.uvs1.CopyTo(uvs1, 0);
+				if(o.uvs2 != null){
+					uvs2 = new Vector2[o.uvs2.Length];
+					o.uvs2.CopyTo(uvs2, 0);
+				}
 			}//-= constructor
 			
 			//-= Construct a new mesh with uvs =-
@@ -268,13 +272,12 @@ namespace Melretra
 				foreach( MeshPart part in partsArray){
 					//-= Offsetting triangle pointers by inerting Vertices count =-
 					for(int i = 0; i < part.triangles.Length; i++){
-						part.triangles[i] += uvs1.Count;
+						triangles.Add(part.triangles[i] + uvs1.Count);
 					}
 					//-= Adding mesh part to general list =-
 					vertices.AddRange(part.vertices);
 					uvs1.AddRange(part.uvs1);
-					uvs2.AddRange(part.uvs2);
-					triangles.AddRange(part.triangles);
+					uvs2.AddRange(part.uvs2 ?? new Vector2[part.vertices.Length]);
 				}
 				//-= Finalize Mesh =-
 				retVal.Clear();
