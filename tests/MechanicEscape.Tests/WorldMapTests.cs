@@ -139,16 +139,20 @@ public class WorldMapTests : MenuSceneTest
 		BuildList(level =>
 		{
 			MiniTVGenerator generator = level.endMenu.miniTVGenerator = Add<MiniTVGenerator>("generator");
-			generator.source = T(); generator.tvSprite = new GameObject("tv");
+			generator.source = T(); generator.tvSprite = new GameObject("tv"); generator.moveSpeed = 20; generator.spread = 0;
 			ScoreBar bar = level.endMenu.miniTVBar = Add<ScoreBar>("miniTVBar");
 			bar.fullBar = Sr(); bar.cursor = Sr(); bar.particleCursor = new ParticleEmitter[0];
 			level.endMenu.miniTVTarget = T(); level.endMenu.miniTvCountSpeed = 0.05f;
+			level.endMenu.miniTVTarget.position = new Vector3(0, 5, 0);
 		});
 		LevelScene level = Play(1);
 		level.mech.miniTVCount = 12;
 		level.mech.EndLevel();
 		EngineHost.Step(150);
 		Assert.Equal(" 0/50", level.endMenu.miniTVHUDCount.textSprite.text);
+		// The TVs fly up to the counter, which counts each on its arrival.
+		Assert.Equal("12/50", level.endMenu.miniTvTextSprite.text);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "tv(Clone)"));
 	}
 
 	[Fact]

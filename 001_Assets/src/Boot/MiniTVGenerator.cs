@@ -26,7 +26,7 @@ public class MiniTVGenerator : MonoBehaviour {
 		Vector3 baseScale = go.transform.localScale;
 		Vector3 euler = go.transform.position;
 		
-		float angleTarget = - Vector2.Angle(new Vector2(1,0), dir);
+		float angleTarget = - Vector2.Angle(new Vector2(1,0), dir) * Mathf.Sign(-dir.y);
 		euler.z = pos.z;
 		go.transform.position = euler;
 		
@@ -43,7 +43,7 @@ public class MiniTVGenerator : MonoBehaviour {
 
 			dir = (pos - go.transform.position);
 			
-			angleTarget = - Vector2.Angle(new Vector2(1,0), dir);
+			angleTarget = - Vector2.Angle(new Vector2(1,0), dir) * Mathf.Sign(-dir.y);
 
 			euler = go.transform.localEulerAngles;
 
