@@ -1,5 +1,5 @@
 // Stand-in for Unity 4's MonoBehaviour, so that the game's scripts run here: the messages Unity sends
-// (found by name on public and private methods), coroutines, Invoke.
+// (found by name on public and private methods), coroutines (not on an inactive object), Invoke.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -52,6 +52,11 @@ namespace UnityEngine
 		}
 		Coroutine StartCoroutine(IEnumerator routine, string methodName)
 		{
+			if (!gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+				return null;
+			}
 			Coroutine c = new Coroutine(this, routine, methodName);
 			coroutines.Add(c);
 			c.Resume();

@@ -168,6 +168,27 @@ public class MenuTests : MenuSceneTest
 		Assert.True(M<MainMenuManager>().enabled && !M<OptionMenuManager>().enabled);
 	}
 
+	// A bar asked to extand while its parent is hidden moves once the parent is shown, to its very end.
+	[Fact]
+	public void ExtandBarUnderAHiddenParentMovesOnceShown()
+	{
+		Transform parent = null;
+		ExtandBar bar = null;
+		EngineHost.BuildScene(() =>
+		{
+			parent = T();
+			bar = Add<ExtandBar>("bar");
+			bar.transform.parent = parent;
+			bar.transform.localPosition = new Vector3(20, 0, 0);
+			bar.moveCurve = Curve();
+		});
+		parent.gameObject.SetActive(false);
+		bar.DoExtand();
+		parent.gameObject.SetActive(true);
+		EngineHost.Run(1);
+		Assert.Equal(Vector3.zero, bar.transform.localPosition);
+	}
+
 	[Fact]
 	public void M6_AudioBarsChangeAndSaveTheVolumesBetweenNoneAndAllBars()
 	{

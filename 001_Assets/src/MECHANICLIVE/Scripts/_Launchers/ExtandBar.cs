@@ -74,7 +74,8 @@ public class ExtandBar : MonoBehaviour
 			transform.localPosition = startPos;
 		StopAllCoroutines();
         endDelegate = d;
-        if (gameObject.activeSelf)
+        doBackExtandOnEnable = false;
+        if (gameObject.activeInHierarchy)
             StartCoroutine("doExtandWithDelay");
         else
             doExtandOnEnable = true;
@@ -85,7 +86,8 @@ public class ExtandBar : MonoBehaviour
         targetPos = startPos;
 		StopAllCoroutines();
         endDelegate = d;
-        if (gameObject.activeSelf)
+        doExtandOnEnable = false;
+        if (gameObject.activeInHierarchy)
             StartCoroutine("doBackExtandWithDelay");
         else
             doBackExtandOnEnable = true;
@@ -127,6 +129,7 @@ public class ExtandBar : MonoBehaviour
             yield return null;
             currentTime += Time.deltaTime;
         }
+        transform.localPosition = targetPos + distance * (1 - moveCurve.Evaluate(1));
         extanding = false;
         if (endDelegate != null)
             endDelegate.Invoke();
@@ -144,6 +147,7 @@ public class ExtandBar : MonoBehaviour
             yield return null;
             currentTime += Time.deltaTime;
         }
+        transform.localPosition = distance * (1 - moveCurve.Evaluate(0));
         extandingBack = false;
         if (endDelegate != null)
             endDelegate.Invoke();
