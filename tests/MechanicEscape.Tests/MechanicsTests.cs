@@ -354,6 +354,9 @@ public class MechanicsTests : EngineTest
 		Put(-5, 0);
 		Wait(noise.showDuration + 0.1f);
 		Assert.Equal(1, material.GetFloat("_Opacity"), 1);
+		Mesh shown = noise.filter.sharedMesh;	// each refresh destroys the mesh it replaces
+		Wait(0.2f);
+		Assert.True(shown == null && noise.filter.sharedMesh != null);
 		Put(0, 0);
 		Wait(noise.hideDuration + 0.1f);
 		Assert.Equal(0, material.GetFloat("_Opacity"), 1);

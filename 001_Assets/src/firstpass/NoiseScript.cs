@@ -13,12 +13,14 @@ public class NoiseScript : MechMonoBehaviour {
 
 	public float refreshRate = 20;
 	float lastRefresh;
+	Mesh noiseMesh;
 	public Vector2 tilling = new Vector2(1,1);
 
 	public float showDuration = 1;
 	public float hideDuration = 1;
 	
 	void Start () {
+		if(init){return;}
 		filter = GetComponent<MeshFilter>();
 		_renderer = GetComponent<MeshRenderer>();
 		_renderer.material.SetFloat("_Opacity",0);
@@ -84,6 +86,7 @@ public class NoiseScript : MechMonoBehaviour {
 	void RefreshMesh(float rand){
 		Rect planeRect = new Rect(-25,-15,50,30);
 		Rect uvRect = new Rect(rand * 100,rand * 50,tilling.x,tilling.y);
-		filter.mesh = MeshTools.CreateMesh(planeRect,uvRect,"NoiseMesh" + Time.time);
+		Destroy(noiseMesh);
+		filter.mesh = noiseMesh = MeshTools.CreateMesh(planeRect,uvRect,"NoiseMesh" + Time.time);
 	}
 }
