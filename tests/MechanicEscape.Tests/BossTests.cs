@@ -153,21 +153,24 @@ public class BossTests : EngineTest
 		Assert.True(right < 4);
 	}
 
+	BossCapaShock Shock(LevelScene s)
+	{
+		BossCapaShock shock = Floor<BossCapaShock>(s);
+		shock.bossBehaviour = boss;
+		shock.sprite = LevelScene.Make<SpriteRenderer>("Shock", boss.transform);
+		shock.sprite.enabled = false;
+		shock.shockAnimator = shock.sprite.gameObject.AddComponent<Animator>();
+		shock.targetLayer = 1;
+		shock.shakePreshock = new ShakeEffect.shakeOptions();
+		shock.shakeShock = new ShakeEffect.shakeOptions();
+		return shock;
+	}
+
 	[Fact]
 	public void B2_ShockKillsTheMechWithinRangeAndCountsADodgeOtherwise()
 	{
 		BossCapaShock shock = null;
-		RunToWall(s =>
-		{
-			shock = Floor<BossCapaShock>(s);
-			shock.bossBehaviour = boss;
-			shock.sprite = LevelScene.Make<SpriteRenderer>("Shock", boss.transform);
-			shock.sprite.enabled = false;
-			shock.shockAnimator = shock.sprite.gameObject.AddComponent<Animator>();
-			shock.targetLayer = 1;
-			shock.shakePreshock = new ShakeEffect.shakeOptions();
-			shock.shakeShock = new ShakeEffect.shakeOptions();
-		});
+		RunToWall(s => shock = Shock(s));
 		StepUntil(() => shock.sprite.enabled);
 		shock.StartBlinking();
 		EngineHost.Step(3);
@@ -181,6 +184,25 @@ public class BossTests : EngineTest
 		EngineHost.Step(3);
 		Assert.True(mech.dead);
 		Assert.Equal(1, stats.dodged_boss_atk_count);
+	}
+
+	// A boss that leaves during its shock's speed boost leaves the boost behind: back to its start speed.
+	[Fact]
+	public void B2_BossLeavingMidShockDropsTheSpeedBoost()
+	{
+		BossCapaShock shock = null;
+		BossDepop portal = null;
+		RunToWall(s =>
+		{
+			shock = Shock(s);
+			shock.speedBoost = 4;
+			portal = LevelScene.Make<BossDepop>("Portal", null, -8, 2);
+			portal.portalAnimator = LevelScene.Make<Animator>("PortalAnim", portal.transform);
+		});
+		StepUntil(() => shock.sprite.enabled);
+		boss.DepopBoss(portal, false);
+		EngineHost.Step(125);
+		Assert.Equal(5, boss.moveSpeedBase);
 	}
 
 	[Fact]

@@ -125,6 +125,7 @@ public class BossCapaShock : BossCapa {
     }
 
     void OnDestroy() {
+        bossBehaviour.mechController.OnDeathEvent -= OnMechDeath;
         bossBehaviour.mechController.OnPause -= OnPauseEvent;
         bossBehaviour.mechController.OnUnpause -= OnUnpauseEvent;
     }
@@ -136,6 +137,8 @@ public class BossCapaShock : BossCapa {
 
     void onBossDepop() {
         depopSound.Play();
+        if (state > shockState.preboost && state < shockState.finish)
+            bossBehaviour.moveSpeedBase -= speedBoost;
         state = shockState.cooldown;
         sprite.enabled = false;
         ShakeEffect.StopShake();
