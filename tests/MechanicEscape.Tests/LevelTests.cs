@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -371,6 +372,7 @@ public class LevelTests : EngineTest
 		Assert.Equal("MenuLevels", Application.loadedLevelName);
 	}
 
+	// Recorded where numbers are written with a decimal comma, replayed where they are not.
 	[Fact]
 	public void P11_RecordThenReplayReproducesThePositions()
 	{
@@ -378,6 +380,9 @@ public class LevelTests : EngineTest
 		string folder = Directory.GetCurrentDirectory();
 		Directory.CreateDirectory(Path.Combine(saveFolder, "Assets"));
 		Directory.SetCurrentDirectory(saveFolder);
+		CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		CultureInfo.CurrentCulture = comma;
 		try
 		{
 			Begin(l =>
@@ -398,6 +403,7 @@ public class LevelTests : EngineTest
 			}
 			EngineHost.SetAxis("Keyboard Horizontal", 0);
 			EngineHost.SetAxis("Keyboard Vertical", 0);
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			EngineHost.LoadScene("level_01_02");
 			List<Vector3> replay = new List<Vector3>();
 			for (int i = 0; i < 80; i++)
@@ -409,7 +415,7 @@ public class LevelTests : EngineTest
 			Assert.Contains(path[15], replay);
 			Assert.Equal(path[29], replay[79]);
 		}
-		finally { Directory.SetCurrentDirectory(folder); }
+		finally { Directory.SetCurrentDirectory(folder); CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using System.IO;
+using System.Globalization;
 
 public class ControlRecorder : MonoBehaviour {
 
@@ -47,7 +48,7 @@ public class ControlRecorder : MonoBehaviour {
 			Vector3 pos = mech.transform.position;
 			Vector3 rot = mech.transform.localEulerAngles;
 
-			recordData += Time.deltaTime + " " + pos.x + " " + pos.y + " " + pos.z + " " + rot.x + " " + rot.y + " " + rot.z + " " + GetAnimatorStates() + "\n";
+			recordData += string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4} {5} {6} ", Time.deltaTime, pos.x, pos.y, pos.z, rot.x, rot.y, rot.z) + GetAnimatorStates() + "\n";
 
 		} else {
 			if(lastTime + nextDelta< Time.time && currentLine < lines.Length){
@@ -55,14 +56,14 @@ public class ControlRecorder : MonoBehaviour {
 				if(thisData == null)
 					thisData = lines[currentLine].Split(' ');
 
-				mech.transform.position = new Vector3(float.Parse(thisData[1]), float.Parse(thisData[2]), float.Parse(thisData[3]));
-				mech.transform.localEulerAngles = new Vector3(float.Parse(thisData[4]), float.Parse(thisData[5]), float.Parse(thisData[6]));
-				SetAnimatorStates(float.Parse(thisData[7]), float.Parse(thisData[8]), thisData[9] == "1", thisData[10] == "1", thisData[11] == "1",
+				mech.transform.position = new Vector3(float.Parse(thisData[1], CultureInfo.InvariantCulture), float.Parse(thisData[2], CultureInfo.InvariantCulture), float.Parse(thisData[3], CultureInfo.InvariantCulture));
+				mech.transform.localEulerAngles = new Vector3(float.Parse(thisData[4], CultureInfo.InvariantCulture), float.Parse(thisData[5], CultureInfo.InvariantCulture), float.Parse(thisData[6], CultureInfo.InvariantCulture));
+				SetAnimatorStates(float.Parse(thisData[7], CultureInfo.InvariantCulture), float.Parse(thisData[8], CultureInfo.InvariantCulture), thisData[9] == "1", thisData[10] == "1", thisData[11] == "1",
 				                  thisData[12] == "1", thisData[13] == "1", thisData[14] == "1",thisData[15] == "1", thisData[16] == "1", thisData[17] == "1", thisData[18] == "1");
 
 				++currentLine;
 				nextData = lines[Mathf.Min(currentLine, lines.Length - 1)].Split(' ');
-				nextDelta = float.Parse(nextData[0]);
+				nextDelta = float.Parse(nextData[0], CultureInfo.InvariantCulture);
 
 				lastTime = Time.time;
 			}
@@ -75,8 +76,8 @@ public class ControlRecorder : MonoBehaviour {
 
 		string returnString = string.Empty;
 
-		returnString += mech.mechAnimator.GetFloat("vSpeed") + " ";
-		returnString += mech.mechAnimator.GetFloat("hSpeed") + " ";
+		returnString += mech.mechAnimator.GetFloat("vSpeed").ToString(CultureInfo.InvariantCulture) + " ";
+		returnString += mech.mechAnimator.GetFloat("hSpeed").ToString(CultureInfo.InvariantCulture) + " ";
 		returnString += mech.mechAnimator.GetBool("HAxis") ? "1 " : "0 ";
 		returnString += mech.mechAnimator.GetBool("VAxis") ? "1 " : "0 ";
 		returnString += mech.mechAnimator.GetBool("Grounded") ? "1 " : "0 ";
