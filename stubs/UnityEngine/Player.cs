@@ -76,14 +76,14 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		// Reads an asset written as JSON of its fields, relative to the program's folder; an AudioClip
-		// field is a placeholder clip named after its JSON string.
-		public static Object LoadAssetAtPath(string path, Type type)
+		// Reads an asset of the Resources folder (Assets/Resources/<path>.asset in the program's folder), written as
+		// JSON of its fields; an AudioClip field is a placeholder clip named after its JSON string.
+		public static Object Load(string path, Type type)
 		{
-			string file = Path.Combine(AppContext.BaseDirectory, path);
+			string file = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", path + ".asset");
 			if (!File.Exists(file)) return null;
 			Object asset = (Object)FromJson(JsonNode.Parse(File.ReadAllText(file)), type);
-			asset.name = Path.GetFileNameWithoutExtension(path);
+			asset.name = Path.GetFileName(path);
 			return asset;
 		}
 

@@ -180,7 +180,7 @@ public class MechSoundsManager : MonoBehaviour {
 	}
 
 	public void InitAllSounds(bool debug = false){
-		soundConfig = Resources.LoadAssetAtPath("Assets/Sounds/SoundsConfig.asset", typeof(SoundConfigHolder)) as SoundConfigHolder;
+		soundConfig = Resources.Load("Sounds/SoundsConfig", typeof(SoundConfigHolder)) as SoundConfigHolder;
 
 		for (int i = 0; i < soundConfig.Items.Count; i++)
 		{

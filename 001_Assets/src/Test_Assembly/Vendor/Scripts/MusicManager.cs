@@ -22,7 +22,7 @@ public class MechMusicManager : MonoBehaviour
                 {
                     GameObject parent = new GameObject("MusicManager");
                     _instance = parent.AddComponent<MechMusicManager>();
-                    _instance.musicConfig = Resources.LoadAssetAtPath("Assets/Sounds/MusicConfig.asset", typeof(MusicConfigHolder)) as MusicConfigHolder;
+                    _instance.musicConfig = Resources.Load("Sounds/MusicConfig", typeof(MusicConfigHolder)) as MusicConfigHolder;
                 }
             }
 
@@ -293,7 +293,7 @@ public class MechMusicManager : MonoBehaviour
     /********* Init functions ******/
     public void InitAllMusics(bool debug)
     {
-        musicConfig = Resources.LoadAssetAtPath("Assets/Sounds/MusicConfig.asset", typeof(MusicConfigHolder)) as MusicConfigHolder;
+        musicConfig = Resources.Load("Sounds/MusicConfig", typeof(MusicConfigHolder)) as MusicConfigHolder;
 
         for (int i = 0; i < musicConfig.Items.Count; i++)
         {
