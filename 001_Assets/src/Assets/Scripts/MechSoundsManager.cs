@@ -174,9 +174,8 @@ public class MechSoundsManager : MonoBehaviour {
 			currentTime += Time.deltaTime;
 		}
 
-		fadingSoundList.Remove(sound);
-
-		sound.Stop();
+		if(fadingSoundList.Remove(sound))
+			sound.Stop();
 	}
 
 	public void InitAllSounds(bool debug = false){
@@ -287,7 +286,8 @@ public class MechSoundsManager : MonoBehaviour {
 		SavesLoader.data.soundsVolume = volume;
 		SavesLoader.Save();
 		soundsList.ForEach(delegate(Sound s) {
-			s.audioSource.volume = s.volumeBase * (SavesLoader.data.soundsVolume/soundConfig.soundsVolumeFactor);
+			if(s.audioSource != null)
+				s.audioSource.volume = s.volumeBase * (SavesLoader.data.soundsVolume/soundConfig.soundsVolumeFactor);
 		});
 	}
 	
