@@ -75,6 +75,7 @@ namespace Melretra.ImageEffect
 				_myShader = null;
 			}
 			if(_waveMaterial){
+				DestroyImmediate(_waveMaterial);
 				_waveMaterial = null;
 			}
 		}//-= void OnDisable()
@@ -89,6 +90,7 @@ namespace Melretra.ImageEffect
 				return;
 			}
 			//-= some shader properties =-
+			waveMaterial.SetTexture("_NoiseTex", NoiseTexture);
 			waveMaterial.SetTexture("_StencilTex", StencilBuffer.stencilBuffer);
 			waveMaterial.SetFloat("_Spread", spread);
 			waveMaterial.SetFloat("_Distortion", disto);
