@@ -8,15 +8,18 @@ public class SpritePop : MonoBehaviour {
 	public Transform source;
 	public float animPopSpeed = 10;
 	private Vector3 originPos;
+	private Vector3 originScale;
 	
 	// Use this for initialization
 	void Awake () {
 		originPos = sprite.transform.localPosition;
+		originScale = sprite.transform.localScale;
 		sprite.gameObject.SetActive(false);
 	}	
 	public void Pop(Action action = null){
 		StopAllCoroutines ();
 		sprite.transform.localPosition = originPos;
+		sprite.transform.localScale = originScale;
 		StartCoroutine(DoPopAnim(action));
 	}
 	

@@ -259,8 +259,8 @@ public class MenuNavInput : MonoBehaviour {
 			if (_konami_lastInputs.Count > i &&
 			    _konami_lastInputs[i] != _konami_validInputs[i])
 			{
-				_konami_lastInputs.Clear();
-				return ;
+				_konami_lastInputs.RemoveAt(0);
+				i = -1;
 			}
 		}
 		if (_konami_lastInputs.Count == _konami_validInputs.Count)

@@ -13,7 +13,7 @@ public class ViewportPositioning : MonoBehaviour {
 
     }
 
-    void FixedUpdate()
+    void Update()
     {
         if (oldAspect != Camera.main.aspect)
         {

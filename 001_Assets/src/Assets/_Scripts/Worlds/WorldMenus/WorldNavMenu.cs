@@ -210,6 +210,7 @@ public class WorldNavMenu : MenuNav {
             worldsMenu[lastTargetID].OnWorldLeft();
         }
         worldsMenu[currentTargetID].OnWorldReached();
+        lastTargetID = currentTargetID;
     }
 
     void StopReachTarget()
@@ -222,6 +223,7 @@ public class WorldNavMenu : MenuNav {
             worldsMenu[lastTargetID].OnWorldLeft();
         }
         worldsMenu[currentTargetID].OnWorldReached();
+        lastTargetID = currentTargetID;
     }
 
     private void UpdateNextLastButton(int itemID)

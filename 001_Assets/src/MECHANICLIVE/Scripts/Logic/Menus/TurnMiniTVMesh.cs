@@ -7,7 +7,7 @@ public class TurnMiniTVMesh : MonoBehaviour
 	
 	void Awake()
 	{
-		originScale = transform.localScale; 
+		originScale = target.transform.localScale; 
 	}
 	
 	void OnEnable()

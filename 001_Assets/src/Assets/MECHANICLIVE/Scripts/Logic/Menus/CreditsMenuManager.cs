@@ -72,7 +72,7 @@ public class CreditsMenuManager : MenuNav {
                 currentCreditImage = 0;
             }
 
-            while (currentCreditImage < creditsInfoSprite.spriteTab.Length)
+            while (currentCreditImage < creditsInfoSprite.spriteTab.Length && !stopCredit)
             {
                 creditsInfoSprite.SetSprite(currentCreditImage);
                 yield return StartCoroutine(DisplayCredit(0.7f, 5));
