@@ -13,6 +13,7 @@ public class ShoterEnemyBullet : MonoBehaviour {
 		MechController mech = collider.GetComponent<MechController>();
 		if(mech != null){
 			mech.Kill();
+			Destroy(gameObject);
 		}else{
 			Destroy(gameObject);
 		}

@@ -117,7 +117,7 @@ public class TutorialShow : MechMonoBehaviour {
 	}
 
 	void OnTriggerExit(Collider collider) {
-		if(currentMech == collider.GetComponent<MechController>()){
+		if(currentMech != null && currentMech == collider.GetComponent<MechController>()){
 			closeSound.Play();
 			StopAllCoroutines();
 			StartCoroutine(DoBubbleDepopAnim());
@@ -188,10 +188,10 @@ public class TutorialShow : MechMonoBehaviour {
 
 			if(time < halfDuration){
 				bubbleSprite.transform.localPosition = Vector3.Lerp(bubbleSprite.transform.localPosition,positionMax,time / halfDuration);
-				bubbleSprite.transform.localScale = new Vector3(Mathf.Lerp(bubbleSprite.transform.localScale.x,animChangeExtendVal,time / animPopupDuration),Mathf.Lerp(bubbleSprite.transform.localScale.y,animChangeExtendVal,time / animPopupDuration),bubbleSprite.transform.localScale.z);
+				bubbleSprite.transform.localScale = new Vector3(Mathf.Lerp(bubbleSprite.transform.localScale.x,animChangeExtendVal,time / halfDuration),Mathf.Lerp(bubbleSprite.transform.localScale.y,animChangeExtendVal,time / halfDuration),bubbleSprite.transform.localScale.z);
 			}else{
 				bubbleSprite.transform.localPosition = Vector3.Lerp(bubbleSprite.transform.localPosition,positionBase,(time - halfDuration) / halfDuration);
-				bubbleSprite.transform.localScale = new Vector3(Mathf.Lerp(bubbleSprite.transform.localScale.x,1,time / animPopupDuration),Mathf.Lerp(bubbleSprite.transform.localScale.y,1,time / animPopupDuration),bubbleSprite.transform.localScale.z);
+				bubbleSprite.transform.localScale = new Vector3(Mathf.Lerp(bubbleSprite.transform.localScale.x,1,(time - halfDuration) / halfDuration),Mathf.Lerp(bubbleSprite.transform.localScale.y,1,(time - halfDuration) / halfDuration),bubbleSprite.transform.localScale.z);
 			}
 
 			yield return new WaitForFixedUpdate();

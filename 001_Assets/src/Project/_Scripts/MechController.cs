@@ -194,7 +194,7 @@ public class MechController : MonoBehaviour
 		}
 		set
 		{
-			if (_currentTimer != value && _currentTimer < 3000f)
+			if (_currentTimer != value && (_currentTimer < 3000f || value == 0f))
 			{
 				_currentTimer = value;
 
@@ -1068,6 +1068,7 @@ public class MechController : MonoBehaviour
 			else // but so that he is not buried in any floor when on normal lines
 			{
 				Vector3 localPos = mech.mechAnimator.transform.localPosition;
+				localPos.y = 1;
 				mech.mechAnimator.transform.localPosition = localPos;
 			}
 		}

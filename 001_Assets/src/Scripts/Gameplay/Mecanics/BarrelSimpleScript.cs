@@ -85,6 +85,7 @@ public class BarrelSimpleScript : MonoBehaviour {
         mechController.rigidbody.velocity = dir * shotForce;
         mechController.moveController.currentMoveSpeed = shotForce;
         recoveryTime = 0;
+        lastEnd = Time.time;
 
         SteamManager.Instance.StatsAndAchievements.canon_used_count++;
         SteamManager.Instance.StatsAndAchievements.m_bStoreStats = true;
@@ -130,6 +131,7 @@ public class BarrelSimpleScript : MonoBehaviour {
         sprite.SetBool("MechIn", true);
         mechController.mechAnimator.renderer.enabled = false;
 
+        mechController.OnDeathEvent -= OnMechDeath;
         mechController.OnDeathEvent += OnMechDeath;
         canonIdleSound.pause = true;
         canonActiveSound.Play(false);

@@ -117,8 +117,8 @@ public class LianeScript : MechMonoBehaviour {
                 originBackSpeed -= comput * Time.deltaTime;
                 originBackLastLeft = false;
             }
-            if (originBackSpeed < 0.1f) {
-                if (transform.localEulerAngles.z < 0.1f) {
+            if (Mathf.Abs(originBackSpeed) < 0.1f) {
+                if (transform.localEulerAngles.z < 0.1f || transform.localEulerAngles.z > 359.9f) {
                     if (transform.localEulerAngles.z > -0.1f) {
                         isOriginRot = true;
                     }
@@ -164,6 +164,7 @@ public class LianeScript : MechMonoBehaviour {
 
     private void BeginLiane () {
         if (currentmechController.specialInputControls != null && currentmechController.specialInputControls != currentmechController.UpdateControlsNoInput) {
+            currentmechController.OnDeathEvent -= OnMechDeath;
             currentmechController = null;
             return;
         }

@@ -43,6 +43,7 @@ public class MechCameraBehaviour : MonoBehaviour {
 
 		transform.parent = null;
 
+		mechController.OnDeathEvent -= new MechController.onDeath(OnMechDeath);
 		mechController.OnDeathEvent += new MechController.onDeath(OnMechDeath);
 
 		camera.transparencySortMode = TransparencySortMode.Orthographic;

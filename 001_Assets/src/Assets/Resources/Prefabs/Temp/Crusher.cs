@@ -71,7 +71,7 @@ public class Crusher : MechMonoBehaviour {
                 var dist = (crusherSprite.transform.position - mechController.transform.position).magnitude;
                 if(dist < shakeMaxDistance) {
                     ShakeEffect.shakeOptions option = new ShakeEffect.shakeOptions(shakeOptions);
-                    option.intensity *= dist / shakeMaxDistance;
+                    option.intensity *= 1 - dist / shakeMaxDistance;
                     ShakeEffect.StartShake(option);
                 }
             }

@@ -72,6 +72,8 @@ public class MagnetEffect : MonoBehaviour
 
     void OnDisable()
     {
+        if (MeshGO != null)
+            Destroy(MeshGO.GetComponent<MeshFilter>().sharedMesh);
         Destroy(MeshGO);
     }
 }
