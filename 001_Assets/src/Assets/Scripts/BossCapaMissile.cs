@@ -76,6 +76,8 @@ void Awake () {
 }
 
 void Start () {
+    bossBehaviour.mechController.OnDeathEvent -= OnMechDeath;
+    bossBehaviour.OnPop -= OnMechDeath;
     bossBehaviour.mechController.OnDeathEvent += OnMechDeath;
     bossBehaviour.OnPop += OnMechDeath;
     lastLaunch = 0f;

@@ -144,10 +144,12 @@ public class MissileBehaviour : MonoBehaviour {
 				return 180 + Mathf.Rad2Deg * Mathf.Asin(-vector.y);
 		}
 	}
-	void Explosion(){
+	void Explosion(bool dodged = true){
 		MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_missile_explosion, transform.position, false).Play(false);
-		SteamManager.Instance.StatsAndAchievements.dodged_boss_atk_count++;
-		SteamManager.Instance.StatsAndAchievements.m_bStoreStats = true;
+		if(dodged){
+			SteamManager.Instance.StatsAndAchievements.dodged_boss_atk_count++;
+			SteamManager.Instance.StatsAndAchievements.m_bStoreStats = true;
+		}
 		explosion.SetTrigger("Explosion");
 		blowing = true;
 		blowingTime = Time.time;
@@ -155,7 +157,7 @@ public class MissileBehaviour : MonoBehaviour {
 	}
 	void OnTriggerEnter(Collider collider){
 		if(!blowing)
-			Explosion();
+			Explosion(collider.GetComponent<MechController>() == null);
 		return;
 		
 	}

@@ -181,6 +181,8 @@ public class MechMusicManager : MonoBehaviour
         StartCoroutine(fadeInMusic(nextAudioSource.source, SavesLoader.data.musicVolume / musicConfig.musicVolumeFactor * musicConfig.Items[(int)nextMusic].volume, duration));
         currentMusic = nextMusic;
         currentAudioSource = nextAudioSource;
+        if (lowPass)
+            StartCoroutine("LowPassOn");
     }
 
     public void LowPass(bool enabled)
@@ -322,7 +324,7 @@ public class MechMusicManager : MonoBehaviour
         SavesLoader.data.musicVolume = volume;
         SavesLoader.Save();
         if (currentAudioSource != null)
-            currentAudioSource.source.volume = SavesLoader.data.musicVolume / musicConfig.musicVolumeFactor;
+            currentAudioSource.source.volume = SavesLoader.data.musicVolume / musicConfig.musicVolumeFactor * musicConfig.Items[(int)currentAudioSource.music].volume;
     }
     #endregion
 
