@@ -31,6 +31,7 @@ public class Parallax2 : MonoBehaviour {
 	
 	void OnDestroy() {
 		DestroyImmediate(GetComponent<MeshFilter>().mesh);
+		DestroyImmediate(parallaxMat);
 	}
 	
 	void Update() {

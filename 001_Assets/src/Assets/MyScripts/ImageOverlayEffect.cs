@@ -23,7 +23,7 @@ namespace Melretra.ImageEffect {
 
 		private Material material {
 			get {
-				if (_material == null) {
+				if (_material == null && overlayShader != null) {
 					_material = new Material(overlayShader);
 					_material.hideFlags = HideFlags.HideAndDontSave;
 				}
@@ -37,7 +37,8 @@ namespace Melretra.ImageEffect {
 		#region Monobehaviour Functions
 		void OnEnable() {
 
-			material.SetTexture ("_OverlayTex", overlayTexture);
+			if (material != null)
+				material.SetTexture ("_OverlayTex", overlayTexture);
 
 		}
 	

@@ -282,6 +282,7 @@ public class ShakeEffect : MonoBehaviour {
 	{
 		if(shakeMaterial != null)
 		{
+			DestroyImmediate(shakeMaterial);
 			shakeMaterial = null;
 		}
 		

@@ -88,7 +88,10 @@ namespace Melretra.ImageEffect {
 		void OnDisable ()
 		{
 			if (_shakeMaterial != null)
+			{
+				DestroyImmediate(_shakeMaterial);
 				_shakeMaterial = null;
+			}
 			DestroyImmediate(accumTexture);
 		}
 

@@ -77,6 +77,7 @@ namespace Melretra.ImageEffect
 				_mineShader = null;
 			}
 			if(_shakeMaterial){
+				DestroyImmediate(_shakeMaterial);
 				_shakeMaterial = null;
 			}
 			DestroyImmediate(accumTexture);

@@ -60,6 +60,8 @@ namespace Melretra.ImageEffect.StencilTools
 		protected void OnDisable()
 		{
 			StencilBuffer.stencilEvent -= this.StencilHandle;
+			if(MeshGO != null)
+				Destroy(MeshGO.GetComponent<MeshFilter>().sharedMesh);
 			Destroy(MeshGO);
 		}//-= void()
 		

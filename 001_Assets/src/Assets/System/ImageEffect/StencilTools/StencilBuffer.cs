@@ -49,6 +49,15 @@ namespace Melretra.ImageEffect.StencilTools
 		}
 
 		
+		//-= release the buffer and the shader camera =-
+		protected void OnDisable(){
+			if(stencilBuffer != null){
+				RenderTexture.ReleaseTemporary(stencilBuffer);
+				stencilBuffer = null;
+			}
+			DestroyImmediate(shaderCameraGO);
+		}
+		
 		//-= occour before all scene is renered =-
 		protected void OnPreRender(){
 			_stencilUpdated = false;
