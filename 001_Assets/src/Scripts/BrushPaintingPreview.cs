@@ -112,6 +112,7 @@ public class BrushPaintingPreview : MonoBehaviour
             GameObject go = new GameObject("brush_preview_Mesh");
             previewMeshTab[x, y] = go.AddComponent<BrushPreviewMesh>();
             previewMeshTab[x, y].terrainEditor = m_terrainEditor;
+            previewMeshTab[x, y].hidden = m_hidden;
             go.transform.parent = transform;
         }
 

@@ -115,7 +115,7 @@ public class BrushPreviewMesh : MonoBehaviour
 
     void OnDestroy()
     {
-        GameObject.DestroyImmediate(meshFilter.sharedMesh);
+        GameObject.DestroyImmediate(currentMesh);
     }
 
     public void AddPoint(int x, int y)

@@ -58,7 +58,7 @@ public class MechanicInfantryTerrainEditor : MonoBehaviour
         {
             if (drawPreview.hidden != value)
             {
-                if (value)
+                if (!value)
                 {
                     drawPreview.RefreshMesh(groundMat);
                 }
@@ -336,7 +336,7 @@ public class MechanicInfantryTerrainEditor : MonoBehaviour
             }
 
             MeshFilter meshFilter = terrainObj.AddComponent<MeshFilter>();
-            meshFilter.sharedMesh = CreateTerrainMesh(squaresGenerator.squareList, terrainPatern, 48, 27);
+            meshFilter.sharedMesh = CreateTerrainMesh(squaresGenerator.squareList, terrainPatern, fullImageSizeH, fullImageSizeV);
 
             MeshRenderer renderer = terrainObj.AddComponent<MeshRenderer>();
             renderer.sharedMaterial = groundMat;
@@ -430,16 +430,16 @@ public class MechanicInfantryTerrainEditor : MonoBehaviour
             switch (i)
             {
                 case 0:
-                    mesh = CreateMesh(-0.5f, map.w + borderSize - 0.5f, map.h - 0.5f, map.h + borderSize - 0.5f, 0, sizeV, 48, 27, "top");
+                    mesh = CreateMesh(-0.5f, map.w + borderSize - 0.5f, map.h - 0.5f, map.h + borderSize - 0.5f, 0, sizeV, fullImageSizeH, fullImageSizeV, "top");
                     break;
                 case 1:
-                    mesh = CreateMesh(map.w - 0.5f, map.w + borderSize - 0.5f, -borderSize + 0.5f, map.h - 0.5f, sizeH, -(borderSize - 1), 48, 27, "right");
+                    mesh = CreateMesh(map.w - 0.5f, map.w + borderSize - 0.5f, -borderSize + 0.5f, map.h - 0.5f, sizeH, -(borderSize - 1), fullImageSizeH, fullImageSizeV, "right");
                     break;
                 case 2:
-                    mesh = CreateMesh(-borderSize + 0.5f, map.w - 0.5f, -borderSize + 0.5f, -0.5f, -(borderSize - 1), -borderSize + 1, 48, 27, "bottom");
+                    mesh = CreateMesh(-borderSize + 0.5f, map.w - 0.5f, -borderSize + 0.5f, -0.5f, -(borderSize - 1), -borderSize + 1, fullImageSizeH, fullImageSizeV, "bottom");
                     break;
                 case 3:
-                    mesh = CreateMesh(-borderSize + 0.5f, -0.5f, -0.5f, map.h + borderSize - 0.5f, -(borderSize - 1), 0, 48, 27, "left");
+                    mesh = CreateMesh(-borderSize + 0.5f, -0.5f, -0.5f, map.h + borderSize - 0.5f, -(borderSize - 1), 0, fullImageSizeH, fullImageSizeV, "left");
                     break;
                 default:
                     break;
