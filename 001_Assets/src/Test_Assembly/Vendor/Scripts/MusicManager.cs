@@ -183,6 +183,8 @@ public class MechMusicManager : MonoBehaviour
         currentAudioSource = nextAudioSource;
         if (lowPass)
             StartCoroutine("LowPassOn");
+        else
+            StartCoroutine("LowPassOff");
     }
 
     public void LowPass(bool enabled)
