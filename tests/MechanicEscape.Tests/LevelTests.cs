@@ -372,7 +372,7 @@ public class LevelTests : EngineTest
 		Assert.Equal("MenuLevels", Application.loadedLevelName);
 	}
 
-	// Recorded where numbers are written with a decimal comma, replayed where they are not.
+	// Recorded where numbers take a decimal comma, replayed where they take the Arabic decimal mark.
 	[Fact]
 	public void P11_RecordThenReplayReproducesThePositions()
 	{
@@ -380,8 +380,11 @@ public class LevelTests : EngineTest
 		string folder = Directory.GetCurrentDirectory();
 		Directory.CreateDirectory(Path.Combine(saveFolder, "Assets"));
 		Directory.SetCurrentDirectory(saveFolder);
-		CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone(), arabic = (CultureInfo)comma.Clone();
 		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		arabic.NumberFormat.NumberDecimalSeparator = "\u066B";
+		arabic.NumberFormat.NumberGroupSeparator = "\u066C";
 		CultureInfo.CurrentCulture = comma;
 		try
 		{
@@ -403,7 +406,7 @@ public class LevelTests : EngineTest
 			}
 			EngineHost.SetAxis("Keyboard Horizontal", 0);
 			EngineHost.SetAxis("Keyboard Vertical", 0);
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+			CultureInfo.CurrentCulture = arabic;
 			EngineHost.LoadScene("level_01_02");
 			List<Vector3> replay = new List<Vector3>();
 			for (int i = 0; i < 80; i++)

@@ -36,15 +36,19 @@ public class StartProgramTests : EngineTest
 	public void SaveIsReadBackByTheNextRun()
 	{
 		Directory.SetCurrentDirectory(saveFolder);
-		ForgetLoadedSave();
-		Assert.Equal(4, SavesLoader.data.musicVolume);
-		Assert.True(SavesLoader.data.worldArray[0].levelArray[0].unlocked);
-		SavesLoader.data.musicVolume = 7;
-		SavesLoader.data.worldArray[1].levelArray[3].bestTime = 12.5f;
-		SavesLoader.Save();
-		ForgetLoadedSave();
-		Assert.Equal(7, SavesLoader.data.musicVolume);
-		Assert.Equal(12.5f, SavesLoader.data.worldArray[1].levelArray[3].bestTime);
+		try
+		{
+			ForgetLoadedSave();
+			Assert.Equal(4, SavesLoader.data.musicVolume);
+			Assert.True(SavesLoader.data.worldArray[0].levelArray[0].unlocked);
+			SavesLoader.data.musicVolume = 7;
+			SavesLoader.data.worldArray[1].levelArray[3].bestTime = 12.5f;
+			SavesLoader.Save();
+			ForgetLoadedSave();
+			Assert.Equal(7, SavesLoader.data.musicVolume);
+			Assert.Equal(12.5f, SavesLoader.data.worldArray[1].levelArray[3].bestTime);
+		}
+		finally { Directory.SetCurrentDirectory(System.AppContext.BaseDirectory); }
 	}
 
 	[Fact]

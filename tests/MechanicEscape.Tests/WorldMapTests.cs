@@ -139,7 +139,7 @@ public class WorldMapTests : MenuSceneTest
 		BuildList(level =>
 		{
 			MiniTVGenerator generator = level.endMenu.miniTVGenerator = Add<MiniTVGenerator>("generator");
-			generator.source = T(); generator.tvSprite = new GameObject("tv"); generator.moveSpeed = 20; generator.spread = 0;
+			generator.source = T(); generator.tvSprite = new GameObject("tv"); generator.moveSpeed = 20; generator.spread = 0; generator.rotationSpeed = 10;
 			ScoreBar bar = level.endMenu.miniTVBar = Add<ScoreBar>("miniTVBar");
 			bar.fullBar = Sr(); bar.cursor = Sr(); bar.particleCursor = new ParticleEmitter[0];
 			level.endMenu.miniTVTarget = T(); level.endMenu.miniTvCountSpeed = 0.05f;
@@ -152,7 +152,7 @@ public class WorldMapTests : MenuSceneTest
 		Assert.Equal(" 0/50", level.endMenu.miniTVHUDCount.textSprite.text);
 		// The TVs fly up to the counter, which counts each on its arrival.
 		Assert.Equal("12/50", level.endMenu.miniTvTextSprite.text);
-		Assert.Empty(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "tv(Clone)"));
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "tv(Clone)");
 	}
 
 	[Fact]
