@@ -23,14 +23,8 @@ namespace MechanicEscapeLauncher
             process.StartInfo.Arguments = "";
             if (File.Exists(process.StartInfo.FileName))
             {
-                if (process.Start())
-                {
-                    Thread.Sleep(5000);
-                }
-                else
-                {
-                    Thread.Sleep(5000);
-                }
+                process.Start();
+                Thread.Sleep(5000);
             }
             Application.Current.Shutdown();
         }
