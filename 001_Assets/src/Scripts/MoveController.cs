@@ -65,7 +65,7 @@ public class MoveController : MechMonoBehaviour
             return _moveEnabled;
         }
         set {
-            if(value == false) {
+            if(!value) {
                 _rigidbody.velocity = Vector3.zero;
             }
             _moveEnabled = value;
