@@ -94,14 +94,14 @@ public class MoveController : MechMonoBehaviour
     }
 
     void Start() {
-        moveUpdates[0] = idleMoveUpdate;
-        moveUpdates[1] = runMoveUpdate;
-        moveUpdates[2] = slipMoveUpdate;
-        moveUpdates[3] = jumpMoveUpdate;
-        moveUpdates[4] = fallMoveUpdate;
-        moveUpdates[5] = jumpMoveUpdate;
-        moveUpdates[6] = wallMoveUpdate;
-        moveUpdates[7] = barMoveUpdate;
+        moveUpdates[(int) State.idle] = idleMoveUpdate;
+        moveUpdates[(int) State.run] = runMoveUpdate;
+        moveUpdates[(int) State.slip] = slipMoveUpdate;
+        moveUpdates[(int) State.jump] = jumpMoveUpdate;
+        moveUpdates[(int) State.fall] = fallMoveUpdate;
+        moveUpdates[(int) State.jump2] = jumpMoveUpdate;
+        moveUpdates[(int) State.wall] = wallMoveUpdate;
+        moveUpdates[(int) State.bar] = barMoveUpdate;
         mechController.OnPreDeathEvent += OnDeath;
         currentMoveSpeed = moveSpeed;
     }

@@ -71,12 +71,12 @@ public class JumpController : MechMonoBehaviour {
 		
 	// Use this for initialization
 	void Start () {
-		jumpUpdates[0] = ReadyJumpUpdate;
-		jumpUpdates[1] = JumpedUpdate;
-		jumpUpdates[2] = inTheAirUpdate;
-		jumpUpdates[3] = wallJumpedUpdate;
-		jumpUpdates[4] = ReadyDoubleUpdate;
-		jumpUpdates[5] = DoubleJumpedUpdate;
+		jumpUpdates[(int)JumpPhase.ReadyJump] = ReadyJumpUpdate;
+		jumpUpdates[(int)JumpPhase.Jumped] = JumpedUpdate;
+		jumpUpdates[(int)JumpPhase.inTheAir] = inTheAirUpdate;
+		jumpUpdates[(int)JumpPhase.wallJumped] = wallJumpedUpdate;
+		jumpUpdates[(int)JumpPhase.ReadyDouble] = ReadyDoubleUpdate;
+		jumpUpdates[(int)JumpPhase.DoubleJumped] = DoubleJumpedUpdate;
 
 		mechController.OnDeathEvent += new MechController.onDeath(OnDeath);
 		_moveController = mechController.moveController;
