@@ -94,18 +94,18 @@ public class BrushPaintingPreview : MonoBehaviour
         y = y / 25;
         if (x + 1 > previewMeshTab.width || y + 1 > previewMeshTab.height)
         {
-            previewMeshTabWrapper newHA = new previewMeshTabWrapper(x + 1 > previewMeshTab.width ? x + 1 : previewMeshTab.width, y + 1 > previewMeshTab.height ? y + 1 : previewMeshTab.height);
-            for (int i = 0; i < newHA.height; i++)
+            previewMeshTabWrapper newPreviewMeshTab = new previewMeshTabWrapper(x + 1 > previewMeshTab.width ? x + 1 : previewMeshTab.width, y + 1 > previewMeshTab.height ? y + 1 : previewMeshTab.height);
+            for (int i = 0; i < newPreviewMeshTab.height; i++)
             {
-                for (int j = 0; j < newHA.width; j++)
+                for (int j = 0; j < newPreviewMeshTab.width; j++)
                 {
                     if (j < previewMeshTab.width && i < previewMeshTab.height)
                     {
-                        newHA[j, i] = previewMeshTab[j, i];
+                        newPreviewMeshTab[j, i] = previewMeshTab[j, i];
                     }
                 }
             }
-            previewMeshTab = newHA;
+            previewMeshTab = newPreviewMeshTab;
         }
         if (previewMeshTab[x, y] == null)
         {
