@@ -37,13 +37,13 @@ public class BrushPaintingPreview : MonoBehaviour
     {
         set
         {
-            for (int x = 0; x < previewMeshTab.height; x++)
+            for (int y = 0; y < previewMeshTab.height; y++)
             {
-                for (int y = 0; y < previewMeshTab.width; y++)
+                for (int x = 0; x < previewMeshTab.width; x++)
                 {
-                    if (previewMeshTab[y, x] != null)
+                    if (previewMeshTab[x, y] != null)
                     {
-                        previewMeshTab[y, x].meshRenderer.material = value;
+                        previewMeshTab[x, y].meshRenderer.material = value;
                     }
                 }
             }
@@ -60,13 +60,13 @@ public class BrushPaintingPreview : MonoBehaviour
         {
             m_hidden = value;
 
-            for (int x = 0; x < previewMeshTab.height; x++)
+            for (int y = 0; y < previewMeshTab.height; y++)
             {
-                for (int y = 0; y < previewMeshTab.width; y++)
+                for (int x = 0; x < previewMeshTab.width; x++)
                 {
-                    if (previewMeshTab[y, x] != null)
+                    if (previewMeshTab[x, y] != null)
                     {
-                        previewMeshTab[y, x].hidden = value;
+                        previewMeshTab[x, y].hidden = value;
                     }
                 }
             }
