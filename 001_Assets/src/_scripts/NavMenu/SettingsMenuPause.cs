@@ -229,10 +229,10 @@ public class PauseMenu : MenuNav
 
     void Start()
     {
-        mech.OnUnpause += OnMeshUnpause;
+        mech.OnUnpause += OnMechUnpause;
     }
 
-    void OnMeshUnpause()
+    void OnMechUnpause()
     {
         settingsMenu.controlsMenu.enabled = false;
         settingsMenu.audioMenu.enabled = false;
