@@ -122,7 +122,7 @@ public class MenuNavInput : MonoBehaviour {
 		}
 	}
 
-	private InputHandler[] axisHandlers;
+	private InputHandler[] inputHandlers;
 
 	void _OnBackEvent(inputType t)
 	{
@@ -326,14 +326,14 @@ public class MenuNavInput : MonoBehaviour {
 		THTUsbButton3.eventOnInput		+= _OnOKeyEvent;
 
 		// Objects casting
-		axisHandlers = typeof(MenuNavInput).GetFields(BindingFlags.Public | BindingFlags.Instance)
+		inputHandlers = typeof(MenuNavInput).GetFields(BindingFlags.Public | BindingFlags.Instance)
 			.Where(field => field.FieldType == typeof(InputHandler))
 			.Select(field => field.GetValue(this) as InputHandler).ToArray();
 	}
 	void Update () {
-		for (int i =0; i<axisHandlers.Length ; i++)
-			if (axisHandlers[i].targetControllerName != "THT Arcade console 2P USB Player")
-				axisHandlers[i].Update();
+		for (int i =0; i<inputHandlers.Length ; i++)
+			if (inputHandlers[i].targetControllerName != "THT Arcade console 2P USB Player")
+				inputHandlers[i].Update();
 	}
 
 	public string GetControllerName () {
