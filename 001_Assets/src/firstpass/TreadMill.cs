@@ -48,10 +48,10 @@ public class TreadMill : MechMonoBehaviour {
 	}
 
 	public void GenerateCenterPointsForSound(){
-		BoxCollider bCoutertmp = link.GetComponent<BoxCollider>();
-		Vector3 centerPointPosition = link.transform.position + MathUtilities.RotateAround2D(bCoutertmp.center,Vector3.zero,link.transform.localEulerAngles.z);
+		BoxCollider linkCollider = link.GetComponent<BoxCollider>();
+		Vector3 centerPointPosition = link.transform.position + MathUtilities.RotateAround2D(linkCollider.center,Vector3.zero,link.transform.localEulerAngles.z);
 		
-		Vector3 centerPointBoxSize = MathUtilities.RotateAround2D(bCoutertmp.size,Vector3.zero,link.transform.localEulerAngles.z);
+		Vector3 centerPointBoxSize = MathUtilities.RotateAround2D(linkCollider.size,Vector3.zero,link.transform.localEulerAngles.z);
 		
 		rectBoxCollider = new Rect();
 		
