@@ -5,9 +5,9 @@ public class EndLevel : MonoBehaviour {
     public Transform outExit;
 
     void OnTriggerEnter (Collider collider) {
-        MechController destObject = collider.transform.gameObject.GetComponent<MechController>();
-        if (destObject != null) {
-            destObject.TriggerWin(outExit);
+        MechController mech = collider.transform.gameObject.GetComponent<MechController>();
+        if (mech != null) {
+            mech.TriggerWin(outExit);
         }
     }
 }
