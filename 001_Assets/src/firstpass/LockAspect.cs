@@ -14,7 +14,7 @@ public class LockAspect : MonoBehaviour {
 
 		refCam.ResetAspect();
 
-		if (locked == true) {
+		if (locked) {
 			aspect = refCam.aspect;
 
 			if(refCam.aspect > aspectMax){

@@ -85,7 +85,7 @@ public class MagnetPlatScript : MechMonoBehaviour {
     }
 
     void MagnetUpdate() {
-        if (mechInFlux && mechController != null && mechController.dead == false) {
+        if (mechInFlux && mechController != null && !mechController.dead) {
             Vector3 vel = transform.up * power;
             mechController.transform.rigidbody.AddForce(vel);
         }
