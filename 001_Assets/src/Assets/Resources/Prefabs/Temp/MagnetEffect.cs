@@ -65,8 +65,7 @@ public class MagnetEffect : MonoBehaviour
             parts[1].Generate(-halfWidth, halfWidth, halfHeight - 1, halfHeight, new Vector2(0, uv.y - uv2.y), new Vector2(uv2.x, uv.y), new Vector2(mul, mul), new Vector2(mul, 1));
         }
 
-        Mesh mesh = MeshTools.MeshPart.CreateMeshFromParts(parts);
-        return mesh;
+        return MeshTools.MeshPart.CreateMeshFromParts(parts);
 
     }
 
