@@ -94,10 +94,10 @@ public class MechSoundsManager : MonoBehaviour {
 			if(m_instance == null){
 				m_instance = FindObjectOfType(typeof(MechSoundsManager)) as MechSoundsManager;
 				if(m_instance == null){
-					GameObject MechMusic = new GameObject("SoundManager");
-					m_instance = MechMusic.AddComponent<MechSoundsManager>();
+					GameObject soundManagerObject = new GameObject("SoundManager");
+					m_instance = soundManagerObject.AddComponent<MechSoundsManager>();
 					m_instance.InitAllSounds();
-					DontDestroyOnLoad(MechMusic);
+					DontDestroyOnLoad(soundManagerObject);
 				}
 			}
 			return m_instance;
