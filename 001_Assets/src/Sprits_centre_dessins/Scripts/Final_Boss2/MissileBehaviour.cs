@@ -109,11 +109,11 @@ public class MissileBehaviour : MonoBehaviour {
 
 			float newSpeed = speed + bonusSpeed;
 
-			Vector3 newDelta = _transform.position + _transform.right * (Time.deltaTime * newSpeed);
+			Vector3 newPosition = _transform.position + _transform.right * (Time.deltaTime * newSpeed);
 			
 			lifeTime -= Time.deltaTime;
-			newDelta.z = 0;
-			_transform.position = newDelta;
+			newPosition.z = 0;
+			_transform.position = newPosition;
 
 			float angleForNewScale = _transform.localEulerAngles.z;
 			
