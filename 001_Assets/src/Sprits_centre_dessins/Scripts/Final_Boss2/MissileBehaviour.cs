@@ -158,7 +158,5 @@ public class MissileBehaviour : MonoBehaviour {
 	void OnTriggerEnter(Collider collider){
 		if(!blowing)
 			Explosion(collider.GetComponent<MechController>() == null);
-		return;
-		
 	}
 }
