@@ -327,7 +327,6 @@ public class BossBehaviour : MechMonoBehaviour {
             } else {
                 currentRay = null;
             }
-        } else {
         }
     }
 
