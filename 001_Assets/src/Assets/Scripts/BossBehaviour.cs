@@ -245,7 +245,7 @@ public class BossBehaviour : MechMonoBehaviour {
         currentRay = null;
         isSpawn = false;
 
-        depopPortal.DisapearAnimation(this.transform.position);
+        depopPortal.DisapearAnimation(transform.position);
 
         sprite.enabled = false;
         capa.enabled = false;

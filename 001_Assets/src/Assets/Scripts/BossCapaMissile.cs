@@ -39,7 +39,7 @@ MechSoundsManager.Sound _depopSound;
 private MechSoundsManager.Sound walkSound {
     get {
         if (_walkSound == null) {
-            _walkSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_walk, this.transform, true);
+            _walkSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_walk, transform, true);
         }
         return _walkSound;
     }
@@ -47,7 +47,7 @@ private MechSoundsManager.Sound walkSound {
 private MechSoundsManager.Sound missileShotSound {
     get {
         if (_missileShotSound == null) {
-            _missileShotSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_missile_shot, this.transform, false);
+            _missileShotSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_missile_shot, transform, false);
         }
         return _missileShotSound;
     }
@@ -55,7 +55,7 @@ private MechSoundsManager.Sound missileShotSound {
 private MechSoundsManager.Sound popSound {
     get {
         if (_popSound == null) {
-            _popSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_fade_out, this.transform, false);
+            _popSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_fade_out, transform, false);
         }
         return _popSound;
     }
@@ -63,7 +63,7 @@ private MechSoundsManager.Sound popSound {
 private MechSoundsManager.Sound depopSound {
     get {
         if (_depopSound == null) {
-            _depopSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_fade_in, this.transform, false);
+            _depopSound = MechSoundsManager.Instance.AddSoundAt(MechSoundsManager.mechSounds.boss2_fade_in, transform, false);
         }
         return _depopSound;
     }
