@@ -184,7 +184,7 @@ public class MechSoundsManager : MonoBehaviour {
 		for (int i = 0; i < soundConfig.Items.Count; i++)
 		{
 			if(soundConfig.Items[i].clip == null && debug){
-				Debug.Log(string.Empty+Enum.GetName(typeof(mechSounds),i)+" is Missing !");
+				Debug.Log(Enum.GetName(typeof(mechSounds),i)+" is Missing !");
 			}
 		}
 	}

@@ -303,7 +303,7 @@ public class MechMusicManager : MonoBehaviour
         {
             if (musicConfig.Items[i].clip == null && debug)
             {
-                Debug.Log(string.Empty + Enum.GetName(typeof(mechMusic), (mechMusic)i) + " is Missing !");
+                Debug.Log(Enum.GetName(typeof(mechMusic), (mechMusic)i) + " is Missing !");
             }
         }
     }
