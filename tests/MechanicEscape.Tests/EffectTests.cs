@@ -14,7 +14,7 @@ public class EffectTests : EngineTest
 	public EffectTests()
 	{
 		// The effects keep their shader, material and stencil event in statics: a fresh run starts without them.
-		ForgetStatics(typeof(ShakeStencilEffect), "_mineShader", "_shakeMaterial");
+		ForgetStatics(typeof(ShakeStencilEffect), "_myShader", "_shakeMaterial");
 		ForgetStatics(typeof(WaveStencilEffect), "_myShader", "_waveMaterial");
 		ForgetStatics(typeof(FakeHaloEffect), "m_Material");
 		ForgetStatics(typeof(StencilBuffer), "stencilEvent", "stencilBuffer");

@@ -22,12 +22,12 @@ namespace Melretra.ImageEffect
 		private Camera refCam;										//-= reference to camera component
 		
 		//-= Shader shortcut =-
-		private static Shader _mineShader;
+		private static Shader _myShader;
 		private static Shader myShader{
 			get{ 
-				if(!_mineShader)
-					_mineShader = Shader.Find("Hidden/ShakeBlurStencilEffect");
-				return _mineShader;
+				if(!_myShader)
+					_myShader = Shader.Find("Hidden/ShakeBlurStencilEffect");
+				return _myShader;
 			}
 		}
 		//-= Material shortcut =-
@@ -73,8 +73,8 @@ namespace Melretra.ImageEffect
 		
 		//-= clear materials and textures =-
 		protected void OnDisable(){
-			if(_mineShader){
-				_mineShader = null;
+			if(_myShader){
+				_myShader = null;
 			}
 			if(_shakeMaterial){
 				DestroyImmediate(_shakeMaterial);
