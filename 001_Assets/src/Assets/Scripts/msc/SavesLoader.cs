@@ -88,13 +88,13 @@ public class zenmevik
 
         public int totalBigTV {
             get {
-                int deathCount = 0;
+                int bigTVCount = 0;
                 foreach(p world in worldArray) {
                     foreach(p.k level in world.levelArray) {
-                        deathCount += level.bigTVSaved;
+                        bigTVCount += level.bigTVSaved;
                     }
                 }
-                return deathCount;
+                return bigTVCount;
             }
         }
     }
