@@ -286,11 +286,11 @@ public static class SavesLoader
     }
 
     private static void Load() {
-        Stream destination;
+        Stream source;
         if(File.Exists(Application.persistentDataPath + '/' + savedDataPath))
-            destination = File.Open(Application.persistentDataPath + '/' + savedDataPath, FileMode.Open);
+            source = File.Open(Application.persistentDataPath + '/' + savedDataPath, FileMode.Open);
         else if(File.Exists(savedDataPath))
-            destination = File.Open(savedDataPath, FileMode.Open);
+            source = File.Open(savedDataPath, FileMode.Open);
         else
             return;
 
@@ -299,12 +299,12 @@ public static class SavesLoader
         formatter.Binder = new VersionDeserializationBinder();
 
         try {
-            if(destination.Length > 0) {
-                _data = (zenmevik.r)formatter.Deserialize(destination);
+            if(source.Length > 0) {
+                _data = (zenmevik.r)formatter.Deserialize(source);
             }
         }
         finally {
-            destination.Close();
+            source.Close();
         }
     }
 }
