@@ -386,7 +386,7 @@ public class WorldMenu : MenuNav {
     {
         for (int i = 0; i < levelStars.Length; i++)
         {
-            int celltValues = -1;
+            int starIndex = -1;
 
             int totalTVS = SavesLoader.data.worldArray[world].levelArray[i].miniTVSaved;
             totalTVS += SavesLoader.data.worldArray[world].levelArray[i].bigTVSaved * 10;
@@ -394,13 +394,13 @@ public class WorldMenu : MenuNav {
             while (totalTVS >= 50)
             {
                 totalTVS -= 25;
-                celltValues += 1;
+                starIndex += 1;
             }
 
-            if (celltValues > 0)
+            if (starIndex > 0)
             {
                 levelStars[i].spriteRenderer.enabled = true;
-                levelStars[i].SetSprite(celltValues);
+                levelStars[i].SetSprite(starIndex);
             }
             else
             {
