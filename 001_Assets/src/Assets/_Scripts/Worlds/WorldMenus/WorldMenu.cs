@@ -338,7 +338,7 @@ public class WorldMenu : MenuNav {
         else
         {
             bestTimePosition.gameObject.SetActive(true);
-            bestTimePosition.transform.position = mechSprite.transform.position + new Vector3(0, -1.3f);
+            bestTimePosition.position = mechSprite.transform.position + new Vector3(0, -1.3f);
             System.TimeSpan ts = System.TimeSpan.FromSeconds(0);
             bestTimeText.text = string.Format("{0:00}:{1:00}:{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
         }
