@@ -12,7 +12,7 @@ public class AssignLevelsToWorldMenu : MonoBehaviour {
             worldMenu.levelsItems = new GameObject[20];
             for (int i = 1; i < worldMenu.levelsItems.Length + 1; i++)
             {
-                worldMenu.levelsItems[i - 1] = (i < 10) ? worldMenu.transform.FindChild("Levels").FindChild("0" + i).gameObject : worldMenu.transform.FindChild("Levels").FindChild(i + string.Empty).gameObject;
+                worldMenu.levelsItems[i - 1] = (i < 10) ? worldMenu.transform.FindChild("Levels").FindChild("0" + i).gameObject : worldMenu.transform.FindChild("Levels").FindChild(i.ToString()).gameObject;
             }
         }
     }
